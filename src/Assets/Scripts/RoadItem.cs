@@ -1,0 +1,11 @@
+namespace Assets.Scripts
+{
+    public class RoadItem : LevelItemBase
+    {
+        protected override void Awake()
+        {
+            Type = LevelItemType.Road;
+            base.Awake();
+        }
+    }
+}
