@@ -49,18 +49,18 @@ public class GameServicesManager
             if (success)
             {
                 // Unlock the first achievement
-                Social.ReportProgress("ACHIEVEMENT_ID_PLACEHOLDER", 100.0f, (_) => { });
+                Social.ReportProgress(GPGSIds.achievement_login, 100.0f, (_) => { });
                 Social.LoadAchievements(EventBus.AchievementsLoaded);
 
                 var leader1 = Social.CreateLeaderboard();
                 var leader2 = Social.CreateLeaderboard();
 
-                leader1.id = "LEADERBOARD_ID_PLACEHOLDER_1"; //unique leaderboardid number for a leader                                       
+                leader1.id = GPGSIds.leaderboard_top_score; //unique leaderboardid number for a leader                                       
                 // Both leaderboards report through the same event, so a listener receives two
                 // callbacks with no way to tell which board each came from.
                 leader1.LoadScores(EventBus.LeaderboardScoresLoaded); // call the function to load the leadboard, the parameter matches authenticate callback
 
-                leader2.id = "LEADERBOARD_ID_PLACEHOLDER_2"; //unique id number for a leader                                       
+                leader2.id = GPGSIds.leaderboard_package_combo; //unique id number for a leader                                       
                 leader2.LoadScores(EventBus.LeaderboardScoresLoaded);
             }
         });

@@ -73,7 +73,7 @@ namespace Assets.Scripts
         /// <param name="score"></param>
         private void HandleOnGameEnd(GameResultType gameResultType, int starCount, int coinCount, int score)
         {
-            if (gameResultType == GameResultType.Completed)
+            if (gameResultType == GameResultType.Complete)
             {
                 // Levels are stored zero-based, one below LastLoadedLevelOrder.
                 AppState.GameData.SetCompletedLevel(AppState.LastLoadedLevelOrder - 1, AppState.CurrentLevelType,
@@ -92,6 +92,7 @@ namespace Assets.Scripts
 
                 // Saved only for completed levels; other results change nothing.
                 GameDataManager.Instance.Save();
+                GameServicesManager.Instance.SaveCloudData();
             }
         }
 

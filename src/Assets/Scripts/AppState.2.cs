@@ -1,6 +1,4 @@
-using Assets.Scripts.Core;
 using Assets.Scripts.Entities;
-using Assets.Scripts.Extensions;
 using System;
 using Assets.Scripts.Helpers;
 using Random = System.Random;

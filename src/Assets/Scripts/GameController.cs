@@ -566,22 +566,22 @@ namespace Assets.Scripts
                 // on the exact counts 10, 20, 40 and 60.
                 if (Social.localUser.authenticated)
                 {
-                    Social.ReportScore(_packageComboCount, "<leaderboard-longest-combo-id>", (succeed) => {});
+                    Social.ReportScore(_packageComboCount, GPGSIds.leaderboard_package_combo, (succeed) => {});
 
                     string achievementId = string.Empty;
                     switch (_packageComboCount)
                     {
                         case 10:
-                            achievementId = "<achievement-10-combo-id>";
+                            achievementId = GPGSIds.achievement_junior_deliverer;
                             break;
                         case 20:
-                            achievementId = "<achievement-20-combo-id>";
+                            achievementId = GPGSIds.achievement_medior_deliverer;
                             break;
                         case 40:
-                            achievementId = "<achievement-40-combo-id>";
+                            achievementId = GPGSIds.achievement_senior_deliverer;
                             break;
                         case 60:
-                            achievementId = "<achievement-60-combo-id>";
+                            achievementId = GPGSIds.achievement_lead_deliverer;
                             break;
                     }
 
@@ -632,7 +632,7 @@ namespace Assets.Scripts
                     AppState.ReachedPackageCount, gainedStarCount);
 
                 StartCoroutine(GameEndCoroutine(gainedStarCount <= 0
-                    ? GameResultType.Failed
+                    ? GameResultType.GameOver
                     : GameResultType.Complete, gainedStarCount, gainedCoinCount, earnedScore));
             }
         }
@@ -710,11 +710,11 @@ namespace Assets.Scripts
 
             if (gameResultType == GameResultType.Complete && Social.localUser.authenticated)
             {
-                Social.ReportScore(score, "<leaderboard-high-score-id>", (succeed) => {});
+                Social.ReportScore(score, GPGSIds.leaderboard_top_score, (succeed) => {});
                 // The first-level achievement counts only for a Complete on classic level 1.
                 if (AppState.LastLoadedLevelOrder == 1 && AppState.CurrentLevelType == LevelType.Classic)
                 {
-                    Social.ReportProgress("<achievement-first-level-id>", 100, (succeed) => {});                
+                    Social.ReportProgress(GPGSIds.achievement_finish_first_level, 100, (succeed) => {});                
                 }
             }
         }

@@ -190,7 +190,7 @@ namespace Assets.Scripts
 
         public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason)
         {
-            UiManager.Instance.ShowModal(Modals.ERROR, AppState.Translate.PaymentError);
+            UiManager.Instance.ShowModal(Modals.ERROR, string.Format(AppState.Translate.PaymentError, failureReason));
             Crashlytics.RecordCustomException("IAP Error",
                 string.Format("OnPurchaseFailed: FAIL. Product: '{0}', PurchaseFailureReason: {1}",
                     product.definition.storeSpecificId, failureReason), "IAPManager.cs L:310");

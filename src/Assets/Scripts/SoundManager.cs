@@ -194,7 +194,7 @@ namespace Assets.Scripts
         private void HandleOnGameEnd(GameResultType gameResultType, int starCount, int coinCount, int score)
         {
             _sourceTruckDrivingEffect.Pause();
-            if (gameResultType == GameResultType.COMPLETE)
+            if (gameResultType == GameResultType.Complete)
             {
                 if (_sourceGameCompleteEffect != null)
                 {

@@ -788,7 +788,7 @@ namespace Assets.Scripts
                 AnalyticsEvent.TutorialComplete("basic_usage");
 
                 if (Social.localUser.authenticated)
-                    Social.ReportProgress("YOUR_TUTORIAL_ACHIEVEMENT_ID", 100.0f, (bool succeed) => { });
+                    Social.ReportProgress(GPGSIds.achievement_finish_tutorial, 100.0f, (bool succeed) => { });
             }
         }
 
@@ -875,7 +875,7 @@ namespace Assets.Scripts
 
         private void HandleOnPowerUpBuyingError(string message)
         {
-
+            ShowModal(Modals.ERROR, message);
         }
 
         private void HandleOnCoinCountChanged()
@@ -1130,7 +1130,7 @@ namespace Assets.Scripts
 
         public void CloudSync()
         {
-            Debug.Log("Cloud Sync...");
+            GameServicesManager.Instance.LoadCloudData();
         }
 
         public void WatchRewardAdThenContinuePlay()

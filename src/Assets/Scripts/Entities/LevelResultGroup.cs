@@ -1,5 +1,3 @@
-using Assets.Scripts.Enums;
-
 namespace Assets.Scripts.Entities
 {
     /// <summary>

@@ -16,9 +16,8 @@ namespace Assets.Scripts.Helpers
 
         public void Save()
         {
-            // If GetGameData has not yet run, the cached object is still null and this call passes
-            // null to the strategy.
-            _saveLoadStrategy.Save(_gameDataInstance);
+            // Saves the game data in play, which a cloud load may have replaced, and caches it.
+            _saveLoadStrategy.Save(_gameDataInstance = AppState.GameData);
         }
 
         public GameData GetGameData()
