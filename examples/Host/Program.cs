@@ -136,6 +136,17 @@ namespace Host
 
                 var levels = ui.transform.Find("MenuContainer/LevelSelection");
                 if (levels.gameObject.activeInHierarchy) Console.WriteLine("levels: " + Levels(levels));
+
+                var options = ui.transform.Find("MenuContainer/OptionsMenu/Group");
+                if (options.gameObject.activeInHierarchy)
+                {
+                    Console.WriteLine("options: sound " + (options.Find("toggleSound").GetComponent<Toggle>().isOn ? "on" : "off") +
+                                      " | hd effects " + (options.Find("toggleHdEffects").GetComponent<Toggle>().isOn ? "on" : "off") +
+                                      " | shadows " + QualitySettings.shadows + " | language " + AppState.Translate.LanguageId);
+                }
+
+                var stars = ui.transform.Find("MenuContainer/InGameGameComplete/StarsGroup");
+                if (stars.gameObject.activeInHierarchy) Console.WriteLine("stars: " + Stars(stars));
             }
 
             Console.WriteLine("coins: " + AppState.GameData.CoinCount + " | scene: " + AppState.LoadedScene);
@@ -181,13 +192,17 @@ namespace Host
                 var label = button.Find("bg/lock").gameObject.activeSelf
                     ? "locked"
                     : button.Find("bg/Text").GetComponent<Text>().text;
-                var stars = Children(button.Find("Stars"))
-                    .Count(star => star.GetComponent<Image>().sprite == Scenes.Config.StarIcon);
+                var stars = Stars(button.Find("Stars"));
                 buttons.Add(button.name + "=" + label + (stars > 0 ? " " + stars + "*" : string.Empty));
             }
 
             return string.Join(", ", buttons) + " | page " + AppState.LevelSelectionMenuCurrentPage + "/" +
                    AppState.LevelSelectionMenuPageCount;
+        }
+
+        private static int Stars(Transform group)
+        {
+            return Children(group).Count(star => star.GetComponent<Image>().sprite == Scenes.Config.StarIcon);
         }
 
         /// <summary>The texts a player reads on a page, in order.</summary>

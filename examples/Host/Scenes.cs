@@ -67,7 +67,7 @@ namespace Host
             "MenuContainer/InGameGameComplete/Group/btnRestart/Text Text",
             "MenuContainer/InGameGameComplete/Group/btnHome/Text Text",
             "MenuContainer/GameOverOffer/Countdown Text", "MenuContainer/GameOverOffer/Group/btnUseCoin/Text Text",
-            "MenuContainer/GameOverOffer/Group/btnWatchAd",
+            "MenuContainer/GameOverOffer/Group/btnWatchAd/Text Text",
             "MenuContainer/InGameGameOverMenu/GameOver Text", "MenuContainer/InGameGameOverMenu/Group/btnRestart/Text Text",
             "MenuContainer/InGameGameOverMenu/Group/btnQuitGame/Text Text",
             "MenuContainer/DailyGiftDrawings/Image/message Text",
@@ -194,6 +194,20 @@ namespace Host
                 if (card == "switcher") cardObject.AddComponent<WorldToScreenPositionHelper>().TargetObjectTag = "switch";
             }
 
+            canvas.transform.Find("MenuContainer/GameOverOffer/Group/btnWatchAd/Text").GetComponent<Text>().text = "Watch ad";
+
+            // As the scene holds them: every page, modal and the buttons only a sign-in shows
+            // start hidden, and the scripts show them.
+            foreach (var container in new[] { "MenuContainer", "ModalContainer" })
+            {
+                var parent = canvas.transform.Find(container);
+                for (var i = 0; i < parent.childCount; i++) parent.GetChild(i).gameObject.SetActive(false);
+            }
+
+            canvas.transform.Find("ModalContainer").gameObject.SetActive(false);
+            canvas.transform.Find("MenuContainer/MainMenu/btnAchievements").gameObject.SetActive(false);
+            canvas.transform.Find("MenuContainer/MainMenu/btnLeaderboards").gameObject.SetActive(false);
+            tutorials.gameObject.SetActive(false);
             canvas.AddComponent<UiManager>();
         }
 

@@ -103,13 +103,13 @@ namespace GooglePlayGames
         {
             var unlocked = _progress.Where(p => p.Value >= 100.0).Select(p => p.Key).ToArray();
             Debug.Log(!_authenticated ? "[PlayGames] achievements UI not shown: not signed in"
-                : "[PlayGames] achievements UI: " + unlocked.Length + " unlocked " + string.Join(", ", unlocked));
+                : "[PlayGames] achievements UI: unlocked [" + string.Join(", ", unlocked) + "]");
         }
 
         public void ShowLeaderboardUI()
         {
             Debug.Log(!_authenticated ? "[PlayGames] leaderboard UI not shown: not signed in"
-                : "[PlayGames] leaderboard UI: best " + string.Join(", ", _bestScores.Select(s => s.Key + "=" + s.Value)));
+                : "[PlayGames] leaderboard UI: best scores [" + string.Join(", ", _bestScores.Select(s => s.Key + "=" + s.Value)) + "]");
         }
 
         // Next frame: records when signed in and the id is given, and answers whether it did.

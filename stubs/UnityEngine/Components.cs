@@ -25,6 +25,8 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
+        /// <summary>Seconds of sound; a placeholder clip lasts one second.</summary>
+        public float length = 1f;
     }
 
     public class Renderer : Component
@@ -84,16 +86,20 @@ namespace UnityEngine
     {
         private bool _playing;
         private bool _paused;
+        private int _endFrame;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool isPlaying => _playing && !_paused;
+
+        /// <summary>A clip that does not loop ends after its length.</summary>
+        public bool isPlaying => _playing && !_paused && (loop || clip == null || Time.frameCount < _endFrame);
 
         public void Play()
         {
             _playing = true;
             _paused = false;
+            if (clip != null) _endFrame = Time.frameCount + (int)Math.Ceiling(clip.length / UnityPlayer.FrameStep);
         }
 
         public void Pause() => _paused = _playing;

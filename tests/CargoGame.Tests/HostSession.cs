@@ -72,21 +72,22 @@ namespace CargoGame.Tests
 
         /// <summary>
         /// Plays the level on screen to its end: before each truck reaches the switch, the switch
-        /// is flipped when it points at a station of another colour, or, to lose, of the same.
+        /// is flipped when it points at a station of another colour, or, while fewer packages than
+        /// asked have gone wrong (lives lost), at one of the same colour.
         /// </summary>
-        public string PlayLevel(bool win = true)
+        public string PlayLevel(int wrong = 0)
         {
             var output = new StringBuilder();
-            for (var waited = 0; waited < 200 && !Screen.Contains("page: GAME_"); waited++)
+            for (var waited = 0; waited < 400 && !Screen.Contains("page: GAME_"); waited++)
             {
                 var truck = Line("truck ", " on Road") ?? Line("truck ", " on Entry");
                 var switchLine = Line("switch Switch:");
                 if (truck != null && Line("truck ", " on Switch") == null && switchLine != null)
                 {
-                    var colour = truck.Split(' ')[1];
                     var station = switchLine.Split(' ').Last().Replace("Road", "Station");
-                    var stationColour = Line("station " + station + ":").Split(' ').Last();
-                    if ((stationColour == colour) != win) output.Append(Do("tap Switch"));
+                    var right = Line("station " + station + ":").Split(' ').Last() == truck.Split(' ')[1];
+                    var health = int.Parse(Line("level:").Split('|')[1].Trim().Split(' ')[1]);
+                    if (right == 3 - health < wrong) output.Append(Do("tap Switch"));
                 }
 
                 output.Append(Do("wait 0.25"));
