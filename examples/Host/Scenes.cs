@@ -21,8 +21,8 @@ namespace Host
         private static readonly string[] UiSpec =
         {
             "MenuContainer/MainMenu/Logo", "MenuContainer/MainMenu/tapToPlay/Text Text",
-            "MenuContainer/MainMenu/coinIcon/coinValue Text", "MenuContainer/MainMenu/btnAchievements",
-            "MenuContainer/MainMenu/btnLeaderboards",
+            "MenuContainer/MainMenu/coinIcon/coinValue Text", "MenuContainer/MainMenu/btnAchievements/Text Text",
+            "MenuContainer/MainMenu/btnLeaderboards/Text Text",
             "MenuContainer/LevelTypeSelectionMenu/Panel/btnLevelSelection/Text Text",
             "MenuContainer/LevelTypeSelectionMenu/Panel/btnEndlessGame/Text Text",
             "MenuContainer/LevelTypeSelectionMenu/btnBack/Text Text",
@@ -194,7 +194,11 @@ namespace Host
                 if (card == "switcher") cardObject.AddComponent<WorldToScreenPositionHelper>().TargetObjectTag = "switch";
             }
 
-            canvas.transform.Find("MenuContainer/GameOverOffer/Group/btnWatchAd/Text").GetComponent<Text>().text = "Watch ad";
+            // The labels the scene gives the buttons whose texts no script sets.
+            foreach (var label in new[] { "GameOverOffer/Group/btnWatchAd", "MainMenu/btnAchievements", "MainMenu/btnLeaderboards" })
+            {
+                canvas.transform.Find("MenuContainer/" + label + "/Text").GetComponent<Text>().text = label.Substring(label.LastIndexOf("/btn") + 4);
+            }
 
             // As the scene holds them: every page, modal and the buttons only a sign-in shows
             // start hidden, and the scripts show them.

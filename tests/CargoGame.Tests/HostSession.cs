@@ -67,7 +67,8 @@ namespace CargoGame.Tests
                 if (Screen.Contains(text)) return output.ToString();
             }
 
-            throw new Xunit.Sdk.XunitException("never shown: " + text + "\n" + Transcript);
+            var transcript = Transcript;
+            throw new Xunit.Sdk.XunitException("never shown: " + text + "\n" + transcript.Substring(Math.Max(0, transcript.Length - 3000)));
         }
 
         /// <summary>
@@ -95,6 +96,8 @@ namespace CargoGame.Tests
 
             return output.ToString();
         }
+
+        public int Coins => int.Parse(Line("coins: ").Split(' ')[1]);
 
         /// <summary>The first line of the screen that starts with the text (and ends with the end).</summary>
         public string Line(string start, string end = "")

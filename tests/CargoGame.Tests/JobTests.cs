@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+using Assets.Scripts.Entities;
 using Xunit;
 
 namespace CargoGame.Tests
@@ -5,6 +8,38 @@ namespace CargoGame.Tests
     /// <summary>One test a job of the game, played through the example host as a player plays it.</summary>
     public class JobTests
     {
+        private static HostSession AtMainMenu(GameData saved = null, IDictionary<string, string> settings = null)
+        {
+            string dataPath = null;
+            if (saved != null)
+            {
+                dataPath = Directory.CreateTempSubdirectory("cargo-game-").FullName;
+                InProcess.SaveGameData(dataPath, saved);
+            }
+
+            var session = new HostSession(dataPath, settings);
+            session.WaitFor("page: MAIN");
+            session.Do("wait 1");
+            return session;
+        }
+
+        /// <summary>A saved game with the first levels played for one star, so the next can be chosen.</summary>
+        private static GameData Progress(int unlockedLevelIndex, int coins = 300)
+        {
+            var data = new GameData { CoinCount = coins };
+            for (var i = 0; i < unlockedLevelIndex; i++) data.SetCompletedLevel(i, LevelType.Classic, new LevelResult { Star = 1, Score = 10 });
+            data.CompletedClassicLevels.UnlockedLevelIndex = unlockedLevelIndex;
+            return data;
+        }
+
+        private static void StartLevel(HostSession game, int level)
+        {
+            game.Do("press TapToPlay");
+            game.Do("press ShowLevelSelectionMenu");
+            game.Do("click MenuContainer/LevelSelection/Group/btnLevel" + level);
+            game.WaitFor("page: IN_GAME");
+        }
+
         [Fact]
         public void StartShowsTheSplashThenTheDailyGiftOnceADayThenTheMainMenu()
         {
@@ -24,6 +59,118 @@ namespace CargoGame.Tests
                 second.Do("wait 6");
                 Assert.Contains("scene: Main", second.Screen);
                 Assert.Contains("page: MAIN", second.Screen);
+            }
+        }
+
+        [Fact]
+        public void DailyGiftGrantsAndShowsACoinGiftThenOpensTheMainMenu()
+        {
+            using (var game = new HostSession())
+            {
+                var shown = game.WaitFor("shown: DailyGiftDrawings");
+                var gift = int.Parse(game.Line("page:").Split('[')[1].TrimEnd(']'));
+                Assert.Contains(gift, new[] { 50, 100, 150, 200 });
+                Assert.Contains("coins: " + (300 + gift), game.Screen);
+                game.WaitFor("page: MAIN");
+                Assert.Contains("MainMenu [TAP TO PLAY / " + (300 + gift), game.Screen);
+            }
+        }
+
+        [Fact]
+        public void MenusOpenWithTheirButtonsAndCloseWithTheBackKeyAndTheQuitPromptQuits()
+        {
+            using (var game = AtMainMenu(Progress(0)))
+            {
+                Assert.Contains("page: LEVEL_TYPE_SELECTION", game.Do("press TapToPlay"));
+                Assert.Contains("page: LEVEL_SELECTION", game.Do("press ShowLevelSelectionMenu"));
+                Assert.Contains("page: LEVEL_TYPE_SELECTION", game.Do("key Escape"));
+                Assert.Contains("page: MAIN", game.Do("key Escape"));
+                Assert.Contains("page: OPTIONS", game.Do("press ShowOptionsMenu"));
+                Assert.Contains("page: MAIN", game.Do("key Escape"));
+                Assert.Contains("page: INFO", game.Do("press ShowInfoMenu"));
+                Assert.Contains("page: MAIN", game.Do("press ShowMainMenu"));
+                Assert.Contains("modal: ConfirmQuitModal [Do you want to Quit?", game.Do("key Escape"));
+                Assert.DoesNotContain("modal:", game.Do("press HideModals"));
+                Assert.Contains("modal: ConfirmQuitModal", game.Do("press AskToQuitApp"));
+                Assert.Contains("game closed", game.Do("press QuitApp"));
+            }
+        }
+
+        [Fact]
+        public void LevelSelectionShowsPagesOfTenWithLocksAndTheSavedStars()
+        {
+            var saved = Progress(2);
+            saved.SetCompletedLevel(0, LevelType.Classic, new LevelResult { Star = 3, Score = 40 });
+            using (var game = AtMainMenu(saved))
+            {
+                game.Do("press TapToPlay");
+                game.Do("press ShowLevelSelectionMenu");
+                Assert.Contains("levels: btnLevel1=1 3*, btnLevel2=2 1*, btnLevel3=3, btnLevel4=locked", game.Screen);
+                Assert.Contains("btnLevel10=locked | page 1/2", game.Screen);
+                Assert.Contains("levels: btnLevel1=locked, btnLevel2=locked | page 2/2", game.Do("press LevelSelectionMenu_Next"));
+                Assert.Contains("page 1/2", game.Do("press LevelSelectionMenu_Prev"));
+                game.Do("click MenuContainer/LevelSelection/Group/btnLevel4");
+                Assert.Contains("page: LEVEL_SELECTION", game.Do("wait 2"));
+                game.Do("click MenuContainer/LevelSelection/Group/btnLevel3");
+                game.WaitFor("page: IN_GAME");
+                Assert.Contains("scene: 3", game.Screen);
+            }
+        }
+
+        [Fact]
+        public void ClassicLevelIsWonByRoutingEachTruckAndSavesItsStarsAndUnlocksTheNext()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                var coins = game.Coins;
+                StartLevel(game, 2);
+                Assert.Contains("level: packages 0/3 | health 3", game.Screen);
+                Assert.Contains("switch Switch: direction 0 -> Road-A", game.Screen);
+                game.PlayLevel();
+                game.WaitFor("page: GAME_COMPLETE");
+                Assert.Contains("stars: 3", game.Screen);
+                Assert.Contains("level: packages 3/3 | health 3", game.Screen);
+                Assert.Equal(coins + 50, game.Coins);
+                Assert.Contains("[PlayGames] achievement", game.Transcript);
+
+                var saved = InProcess.LoadGameData(game.DataPath);
+                Assert.Equal(3, saved.GetLevelResult(1, LevelType.Classic).Star);
+                Assert.Equal(2, saved.GetUnlockedLevelIndex(LevelType.Classic));
+                Assert.Equal(coins + 50, saved.CoinCount);
+
+                game.Do("press NextLevelOrQuit");
+                game.WaitFor("scene: 3");
+                game.WaitFor("page: IN_GAME");
+                game.Do("press PauseGame");
+                Assert.Contains("level_restart", game.Do("press RestartGame"));
+                game.WaitFor("page: IN_GAME");
+                Assert.Contains("scene: 3", game.Screen);
+                game.Do("press PauseGame");
+                game.Do("press QuitLevel");
+                game.WaitFor("page: MAIN");
+                game.Do("press TapToPlay");
+                Assert.Contains("btnLevel2=2 3*, btnLevel3=3, btnLevel4=locked", game.Do("press ShowLevelSelectionMenu"));
+            }
+        }
+
+        [Fact]
+        public void LosingOffersOneContinueForCoinsThenShowsTheGameOverMenu()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                var coins = game.Coins;
+                StartLevel(game, 2);
+                game.PlayLevel(1);
+                Assert.Contains("page: GAME_OVER_OFFER | shown: GameOverOffer [10 / 50 / WatchAd]", game.Screen);
+                Assert.Contains("GameOverOffer [9 /", game.Do("wait 1"));
+
+                game.Do("press PayCoinsToResumeGame");
+                Assert.Equal(coins - 50, game.Coins);
+                Assert.Contains("health 1", game.Screen);
+                game.WaitFor("page: IN_GAME");
+                game.PlayLevel(3);
+                Assert.Contains("page: GAME_OVER | shown: InGameGameOverMenu [Game Over / Restart / Home Menu]", game.Screen);
+                Assert.Equal(0, InProcess.LoadGameData(game.DataPath).GetLevelResult(1, LevelType.Classic)?.Star ?? 0);
             }
         }
     }
