@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Assets.Scripts.Entities;
 using Assets.Scripts.Helpers.Strategies;
 
@@ -11,6 +12,14 @@ namespace CargoGame.Tests
         {
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
             new SaveGameFreeSaveLoadStrategy().Save(data);
+        }
+
+        /// <summary>The PlayerPrefs of a player who took today's daily gift already.</summary>
+        public static void GiftTakenToday(string dataPath)
+        {
+            var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            File.WriteAllText(Path.Combine(dataPath, "PlayerPrefs.json"),
+                "{\"Strings\": {\"LastDailyGiftEarningTime\": \"" + now + "\"}}");
         }
 
         public static GameData LoadGameData(string dataPath)

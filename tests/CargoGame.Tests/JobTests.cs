@@ -15,6 +15,7 @@ namespace CargoGame.Tests
             {
                 dataPath = Directory.CreateTempSubdirectory("cargo-game-").FullName;
                 InProcess.SaveGameData(dataPath, saved);
+                InProcess.GiftTakenToday(dataPath);
             }
 
             var session = new HostSession(dataPath, settings);
@@ -171,6 +172,93 @@ namespace CargoGame.Tests
                 game.PlayLevel(3);
                 Assert.Contains("page: GAME_OVER | shown: InGameGameOverMenu [Game Over / Restart / Home Menu]", game.Screen);
                 Assert.Equal(0, InProcess.LoadGameData(game.DataPath).GetLevelResult(1, LevelType.Classic)?.Star ?? 0);
+            }
+        }
+
+        [Fact]
+        public void EndlessGameRunsUntilTheLivesRunOutAndKeepsTheBestResult()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                game.Do("press TapToPlay");
+                game.Do("press PlayEndlessGame");
+                game.WaitFor("page: IN_GAME");
+                Assert.Contains("scene: Endless", game.Screen);
+                game.PlayLevel(3);
+                Assert.Contains("page: GAME_OVER_OFFER", game.Screen);
+                Assert.Contains("health 0", game.Screen);
+
+                game.Do("press SkipGameOverOffer");
+                Assert.Contains("page: GAME_COMPLETE", game.Screen);
+                Assert.DoesNotContain("stars:", game.Screen);
+                var best = InProcess.LoadGameData(game.DataPath).CompletedEndlessLevels[0];
+                Assert.Equal(1, best.Star);
+                Assert.Contains("Score: " + best.Score, game.Screen);
+            }
+        }
+
+        [Fact]
+        public void PauseStopsTheLevelAndResumesAfterTheCountdown()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                StartLevel(game, 2);
+                game.Do("wait 1");
+                Assert.EndsWith("on Entry", game.Line("truck "));
+                Assert.Contains("page: GAME_PAUSE", game.Do("key Escape"));
+                Assert.Contains("speed x0", game.Screen);
+                game.Do("wait 3");
+                Assert.EndsWith("on Entry", game.Line("truck "));
+
+                Assert.Contains("page: IN_GAME", game.Do("press ResumeGame"));
+                game.Do("wait 3");
+                Assert.Contains("speed x1", game.Screen);
+                Assert.EndsWith("on Road", game.Line("truck "));
+            }
+        }
+
+        [Fact]
+        public void SpeedUpTogglesAndThePaidSlowDownSpendsCoinsForAWhile()
+        {
+            using (var game = AtMainMenu(Progress(1, 60)))
+            {
+                StartLevel(game, 2);
+                Assert.Contains("speed x2", game.Do("press ToggleSpeed"));
+                Assert.Contains("speed x1", game.Do("press ToggleSpeed"));
+
+                var coins = game.Coins;
+                Assert.Contains("speed x0.5", game.Do("press RequestGameSlowDown"));
+                Assert.Equal(coins - 50, game.Coins);
+                Assert.Contains("speed x0.5", game.Do("press ToggleSpeed"));
+                Assert.Contains("speed x0.5", game.Do("wait 4.5"));
+                Assert.Contains("speed x1", game.Do("wait 1"));
+
+                Assert.Contains("speed x1", game.Do("press RequestGameSlowDown"));
+                Assert.Equal(coins - 50, game.Coins);
+            }
+        }
+
+        [Fact]
+        public void TutorialCardsShowOneByOneWithTimeFrozenOnTheTutorialLevel()
+        {
+            using (var game = AtMainMenu(Progress(0)))
+            {
+                StartLevel(game, 1);
+                game.WaitFor("basic tutorial 1 text / Got it]");
+                Assert.Contains("speed x0", game.Screen);
+                var truck = game.Line("truck ");
+                game.Do("wait 2");
+                Assert.Equal(truck, game.Line("truck "));
+
+                for (var card = 2; card <= 5; card++)
+                {
+                    Assert.Contains("/ basic tutorial " + card + " text / Got it]", game.Do("press StepNextBasicTutorial"));
+                }
+
+                var done = game.Do("press StepNextBasicTutorial");
+                Assert.Contains("tutorial_complete", done);
+                Assert.DoesNotContain("basic tutorial", game.Screen);
+                Assert.Contains("speed x1", game.Screen);
             }
         }
     }
