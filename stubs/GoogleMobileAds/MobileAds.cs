@@ -16,13 +16,21 @@ namespace GoogleMobileAds.Api
         // Runs each step on its own frame, the first on the next frame.
         internal static void OnLaterFrames(params Action[] steps) => Run(steps, 0);
 
-        // Shows a loaded ad once (it must load again to show again): each step a frame apart.
+        // How long a shown ad stays on screen before the player closes it.
+        private const float ShownSeconds = 2f;
+
+        // Shows a loaded ad once (it must load again to show again): each step a frame apart, the
+        // last (the close) once the ad has been on screen for its time.
         internal static void Play(ref bool loaded, params Action[] steps)
         {
             if (loaded)
             {
                 loaded = false;
-                Run(steps, 0);
+                var timed = new Action[steps.Length + (int)(ShownSeconds / UnityPlayer.FrameStep)];
+                Array.Copy(steps, timed, steps.Length - 1);
+                for (var i = steps.Length - 1; i < timed.Length - 1; i++) timed[i] = () => { };
+                timed[timed.Length - 1] = steps[steps.Length - 1];
+                Run(timed, 0);
             }
         }
 
@@ -153,7 +161,7 @@ namespace GoogleMobileAds.Api
 
         public bool IsLoaded() => _loaded;
 
-        /// <summary>The ad opens on the next frame and is closed on the one after.</summary>
+        /// <summary>The ad opens on the next frame and is closed once it has been on screen.</summary>
         public void Show()
         {
             MobileAds.Play(ref _loaded,
@@ -201,7 +209,7 @@ namespace GoogleMobileAds.Api
 
         public bool IsLoaded() => _loaded;
 
-        /// <summary>The video starts, is watched to the end (rewarding) and closes, a frame apart.</summary>
+        /// <summary>The video starts, is watched to the end (rewarding) and then closed.</summary>
         public void Show()
         {
             MobileAds.Play(ref _loaded,

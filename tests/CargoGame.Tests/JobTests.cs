@@ -8,9 +8,8 @@ namespace CargoGame.Tests
     /// <summary>One test a job of the game, played through the example host as a player plays it.</summary>
     public class JobTests
     {
-        private static HostSession AtMainMenu(GameData saved = null, IDictionary<string, string> settings = null)
+        private static HostSession AtMainMenu(GameData saved = null, IDictionary<string, string> settings = null, string dataPath = null)
         {
-            string dataPath = null;
             if (saved != null)
             {
                 dataPath = Directory.CreateTempSubdirectory("cargo-game-").FullName;
@@ -259,6 +258,119 @@ namespace CargoGame.Tests
                 Assert.Contains("tutorial_complete", done);
                 Assert.DoesNotContain("basic tutorial", game.Screen);
                 Assert.Contains("speed x1", game.Screen);
+            }
+        }
+
+        [Fact]
+        public void OptionsToggleSoundAndHdEffectsAndKeepThemForTheNextStart()
+        {
+            string dataPath;
+            using (var game = AtMainMenu(Progress(0)))
+            {
+                dataPath = game.DataPath;
+                Assert.Contains("options: sound on | hd effects on | shadows All | language en", game.Do("press ShowOptionsMenu"));
+                Assert.Contains("volume 0", game.Do("press ToggleSound"));
+                Assert.Contains("options: sound off | hd effects off | shadows Disable", game.Do("press ToggleHdEffects"));
+                Assert.Contains("language en", game.Do("press ToggleLanguage"));
+                game.Quit();
+            }
+
+            using (var again = AtMainMenu(settings: null, dataPath: dataPath))
+            {
+                Assert.Contains("options: sound off | hd effects off", again.Do("press ShowOptionsMenu"));
+            }
+        }
+
+        [Fact]
+        public void PowerUpsCostCoinsAndAreRefusedWithAMessageWithoutEnough()
+        {
+            using (var game = AtMainMenu(Progress(0, 250)))
+            {
+                game.Do("press ShowPowerUpsMenu");
+                Assert.Contains("coins: 150", game.Do("press BuyVehicleRepair"));
+                Assert.Contains("coins: 50", game.Do("press BuyGameSlowDown"));
+                Assert.Contains("modal: ErrorModal [Don't Have Enough Coins / Ok]", game.Do("press BuyVehicleRepair"));
+                Assert.Contains("coins: 50", game.Screen);
+
+                var saved = InProcess.LoadGameData(game.DataPath);
+                Assert.Equal(50, saved.CoinCount);
+                Assert.Equal(3, saved.EarnedPowerUps.VehicleRepair);
+                Assert.Equal(3, saved.EarnedPowerUps.GameSlowDown);
+            }
+        }
+
+        [Fact]
+        public void ShopSellsThroughTheStoreWhichAnswersUnpaidAndRestoresOnlyOnApple()
+        {
+            using (var game = AtMainMenu(Progress(0)))
+            {
+                Assert.Contains("10.000 coins / $0.99 / Remove Ads / $0.99", game.Do("press ShowShoppingMenu"));
+                game.Do("press Buy_1K_COIN");
+                Assert.Contains("modal: ErrorModal [Payment not succeed. Reason: PaymentDeclined / Ok]", game.Do("wait 0.5"));
+                Assert.Equal(300, game.Coins);
+                Assert.Contains("RestorePurchases FAIL. Not supported on this platform", game.Do("press RestorePurchases"));
+            }
+
+            using (var game = AtMainMenu(Progress(0), new Dictionary<string, string> { ["UNITY_PLATFORM"] = "IPhonePlayer" }))
+            {
+                game.Do("press ShowShoppingMenu");
+                game.Do("press RestorePurchases");
+                Assert.Contains("modal: InfoModal [Previously bought products successfully restored", game.Do("wait 0.5"));
+            }
+        }
+
+        [Fact]
+        public void PlayGamesSignsInSilentlyAndShowsAchievementsAndLeaderboardsWhileSignedIn()
+        {
+            using (var game = AtMainMenu(Progress(0)))
+            {
+                Assert.Contains("MainMenu [TAP TO PLAY / 300 / Achievements / Leaderboards]", game.Screen);
+                Assert.Contains("ACHIEVEMENT_LOGIN_ID", game.Do("press ShowAchievements"));
+                Assert.Contains("leaderboard", game.Do("press ShowLeaderboards"));
+                game.Do("press SignOut");
+                Assert.Contains("modal: SignInModal", game.Do("press ShowAchievements"));
+                game.Do("press SignIn");
+                Assert.DoesNotContain("modal:", game.Do("wait 0.5"));
+                Assert.Contains("[Analytics] store_opened", game.Do("press ShowShoppingMenu"));
+            }
+
+            using (var offline = AtMainMenu(Progress(0), new Dictionary<string, string> { ["PLAY_GAMES_OFFLINE"] = "1" }))
+            {
+                Assert.Contains("MainMenu [TAP TO PLAY / 300]", offline.Screen);
+                Assert.Contains("modal: SignInModal", offline.Do("press ShowShoppingMenu"));
+                offline.Do("press SignIn");
+                Assert.Contains("modal: ErrorModal [There was an error while log-in", offline.Do("wait 0.5"));
+            }
+        }
+
+        [Fact]
+        public void CloudKeepsTheProgressOfACompletedLevelAndSaveLoadBringsItBack()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                StartLevel(game, 2);
+                game.PlayLevel();
+                game.Do("wait 0.5");
+                Assert.Contains("[PlayGames] cloud save 'CargoMania' written", game.Transcript);
+                var cloudCoins = game.Coins;
+
+                game.Do("press QuitLevel");
+                game.WaitFor("page: MAIN");
+                game.Do("press ShowPowerUpsMenu");
+                game.Do("press BuyVehicleRepair");
+                Assert.Equal(cloudCoins - 100, game.Coins);
+
+                game.Do("press ShowOptionsMenu");
+                game.Do("press CloudSync");
+                game.Do("wait 0.5");
+                Assert.Equal(cloudCoins, game.Coins);
+
+                game.Do("press ShowPowerUpsMenu");
+                game.Do("press BuyVehicleRepair");
+                var saved = InProcess.LoadGameData(game.DataPath);
+                Assert.Equal(cloudCoins - 100, saved.CoinCount);
+                Assert.Equal(3, saved.EarnedPowerUps.VehicleRepair);
+                Assert.Equal(3, saved.GetLevelResult(1, LevelType.Classic).Star);
             }
         }
     }
