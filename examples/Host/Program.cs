@@ -36,6 +36,13 @@ namespace Host
                 var command = space < 0 ? line : line.Substring(0, space);
                 var argument = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
 
+                if ((command == "press" || command == "click") && Covered())
+                {
+                    Console.WriteLine("the loading screen covers the buttons");
+                    command = "wait";
+                    argument = "0";
+                }
+
                 switch (command)
                 {
                     case "press":
@@ -102,6 +109,13 @@ namespace Host
             {
                 Debug.LogException(e.InnerException);
             }
+        }
+
+        /// <summary>While the loader shows, it covers every button beneath it.</summary>
+        private static bool Covered()
+        {
+            var ui = UiManager.Instance;
+            return ui != null && ui.transform.Find("MenuContainer/Loader").gameObject.activeSelf;
         }
 
         private static GameObject Find(string path)

@@ -57,14 +57,14 @@ namespace CargoGame.Tests
             return Screen = Read();
         }
 
-        /// <summary>Waits in short steps until the screen shows the text.</summary>
+        /// <summary>Waits in short steps until the screen shows the text, and no loader covers it.</summary>
         public string WaitFor(string text, float seconds = 30)
         {
             var output = new StringBuilder();
             for (var waited = 0f; waited < seconds; waited += 0.5f)
             {
                 output.Append(Do("wait 0.5"));
-                if (Screen.Contains(text)) return output.ToString();
+                if (Screen.Contains(text) && !Screen.Contains(" Loader [")) return output.ToString();
             }
 
             var transcript = Transcript;

@@ -19,7 +19,6 @@ namespace CargoGame.Tests
 
             var session = new HostSession(dataPath, settings);
             session.WaitFor("page: MAIN");
-            session.Do("wait 1");
             return session;
         }
 
@@ -371,6 +370,117 @@ namespace CargoGame.Tests
                 Assert.Equal(cloudCoins - 100, saved.CoinCount);
                 Assert.Equal(3, saved.EarnedPowerUps.VehicleRepair);
                 Assert.Equal(3, saved.GetLevelResult(1, LevelType.Classic).Star);
+            }
+        }
+
+        [Fact]
+        public void AdsShowBannersOnMenusAnInterstitialWhenIdleAndARewardedContinueButNoneAfterRemoveAds()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                Assert.Contains("[Ads] banner shown (Bottom)", game.Transcript);
+                Assert.Contains("[Ads] banner hidden", game.Do("press TapToPlay"));
+                Assert.Contains("[Ads] banner shown (Bottom)", game.Do("press ShowMainMenu"));
+                Assert.Contains("[Ads] interstitial shown", game.Do("wait 11"));
+
+                StartLevel(game, 2);
+                game.PlayLevel(1);
+                Assert.Contains("[Ads] rewarded video shown", game.Do("press WatchRewardAdThenContinuePlay"));
+                Assert.Contains("[Ads] rewarded video closed", game.Do("wait 2.5"));
+                Assert.Contains("page: IN_GAME", game.Screen);
+                Assert.Contains("health 1", game.Screen);
+            }
+
+            using (var game = AtMainMenu(new GameData { IsAdsDisabled = true }))
+            {
+                game.Do("wait 12");
+                Assert.DoesNotContain("[Ads] banner shown", game.Transcript);
+                Assert.DoesNotContain("[Ads] interstitial shown", game.Transcript);
+            }
+        }
+
+        [Fact]
+        public void InterstitialShowsBetweenLevelsAfterTheFirstLevelsAndNotAgainWithinTheCap()
+        {
+            using (var game = AtMainMenu(Progress(5)))
+            {
+                foreach (var level in new[] { 3, 4, 5 })
+                {
+                    StartLevel(game, level);
+                    game.Do("press PauseGame");
+                    var quit = game.Do("press QuitLevel") + game.Do("wait 3");
+                    Assert.Equal(level == 4, quit.Contains("[Ads] interstitial shown"));
+                    game.WaitFor("page: MAIN");
+                }
+            }
+        }
+
+        [Fact]
+        public void SoundFollowsTheGameAndIsMutedWhileAnInterstitialShows()
+        {
+            using (var game = AtMainMenu(Progress(1)))
+            {
+                Assert.Contains("audio: MenuMusic | volume 1", game.Screen);
+                Assert.Contains("audio: UiButton, MenuMusic", game.Do("key Escape"));
+                Assert.Contains("audio: MenuMusic (muted)", game.Do("wait 10"));
+                Assert.Contains("audio: MenuMusic |", game.Do("wait 3"));
+
+                StartLevel(game, 2);
+                Assert.Contains("audio: LevelMusic, TruckDrivingEffect |", game.Do("wait 1.5"));
+                Assert.Contains("RoadSwitchEffect", game.Do("tap Switch"));
+                game.PlayLevel(3);
+                Assert.Contains("GameOverEffect", game.Screen);
+            }
+        }
+
+        [Fact]
+        public void ProgressIsSavedEncodedAndLoadedAtTheNextStart()
+        {
+            string dataPath;
+            int coins;
+            using (var game = AtMainMenu())
+            {
+                dataPath = game.DataPath;
+                game.Do("press ShowPowerUpsMenu");
+                game.Do("press BuyAdditionalTime");
+                coins = game.Coins;
+                game.Quit();
+            }
+
+            var onDisk = File.ReadAllText(Path.Combine(dataPath, "GameData"));
+            Assert.DoesNotContain("CoinCount", onDisk);
+            Assert.Equal(2, InProcess.LoadGameData(dataPath).EarnedPowerUps.AdditionalTime);
+
+            using (var again = new HostSession(dataPath))
+            {
+                again.WaitFor("page: MAIN");
+                Assert.Equal(coins, again.Coins);
+            }
+        }
+
+        [Fact]
+        public void RemoteSettingsChangeTheConfigTheAdCapAndEachLevel()
+        {
+            var remote = Path.Combine(Directory.CreateTempSubdirectory("cargo-remote-").FullName, "remote.json");
+            File.WriteAllText(remote, "{\"RequiredCoinCountToContinuePlaying\": 80, \"InterstitialAdFrequencyCapping\": 0," +
+                                      " \"Level2\": {\"Duration\": 20, \"VehicleSpeed\": 1.5, \"SpaceBetweenVehicles\": 5}}");
+            using (var game = AtMainMenu(Progress(5), new Dictionary<string, string> { ["UNITY_REMOTE_SETTINGS"] = remote }))
+            {
+                StartLevel(game, 2);
+                Assert.Contains("level: packages 0/6", game.Screen);
+                game.PlayLevel(1);
+                Assert.Contains("GameOverOffer [10 / 80 / WatchAd]", game.Screen);
+
+                game.Do("press SkipGameOverOffer");
+                foreach (var level in new[] { 4, 5 })
+                {
+                    game.Do("press QuitLevel");
+                    game.WaitFor("page: MAIN");
+                    StartLevel(game, level);
+                    game.Do("press PauseGame");
+                }
+
+                Assert.Contains("[Ads] interstitial shown", game.Do("press QuitLevel") + game.Do("wait 3"));
             }
         }
     }

@@ -1572,18 +1572,19 @@ namespace Assets.Scripts
         }
 
         /// <summary>
-        /// Order matters here. The ad plays first, then the timescale reset lets the loader fade
-        /// advance. The screen is fully covered before GameQuit rebuilds the level grid and the
-        /// main menu is shown under the loader. It is revealed last.
+        /// Order matters here. The timescale reset comes first, so that after a pause the ad's
+        /// status wait and then the loader fade advance. The screen is fully covered before
+        /// GameQuit rebuilds the level grid and the main menu is shown under the loader. It is
+        /// revealed last.
         /// </summary>
         private IEnumerator QuitLevelCoroutine()
         {
             EventBus.BeforeGameQuit();
 
-            yield return StartCoroutine(AdsManager.Instance().ShowInterstirialAdCoroutine());
-
             // Make sure that Time.timeScale was set to 1f before quit the level
             Time.timeScale = 1f;
+
+            yield return StartCoroutine(AdsManager.Instance().ShowInterstirialAdCoroutine());
 
             yield return ShowLoader();
 
