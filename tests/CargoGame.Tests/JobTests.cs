@@ -323,7 +323,8 @@ namespace CargoGame.Tests
         {
             using (var game = AtMainMenu(Progress(0)))
             {
-                Assert.Contains("MainMenu [TAP TO PLAY / 300 / Achievements / Leaderboards]", game.Screen);
+                game.WaitFor("MainMenu [TAP TO PLAY / 300 / Achievements / Leaderboards]");
+                Assert.Contains("[PlayGames] signed in", game.Transcript);
                 Assert.Contains("ACHIEVEMENT_LOGIN_ID", game.Do("press ShowAchievements"));
                 Assert.Contains("leaderboard", game.Do("press ShowLeaderboards"));
                 game.Do("press SignOut");
