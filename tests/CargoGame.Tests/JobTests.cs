@@ -130,7 +130,8 @@ namespace CargoGame.Tests
                 Assert.Contains("stars: 3", game.Screen);
                 Assert.Contains("level: packages 3/3 | health 3", game.Screen);
                 Assert.Equal(coins + 50, game.Coins);
-                Assert.Contains("[PlayGames] achievement", game.Transcript);
+                Assert.Contains("reported to 'LEADERBOARD_TOP_SCORE_ID'", game.Transcript);
+                Assert.Contains("reported to 'LEADERBOARD_PACKAGE_COMBO_ID'", game.Transcript);
 
                 var saved = InProcess.LoadGameData(game.DataPath);
                 Assert.Equal(3, saved.GetLevelResult(1, LevelType.Classic).Star);
@@ -358,7 +359,8 @@ namespace CargoGame.Tests
                 game.WaitFor("page: MAIN");
                 game.Do("press ShowPowerUpsMenu");
                 game.Do("press BuyVehicleRepair");
-                Assert.Equal(cloudCoins - 100, game.Coins);
+                game.Do("press BuyVehicleRepair");
+                Assert.Equal(cloudCoins - 200, game.Coins);
 
                 game.Do("press ShowOptionsMenu");
                 game.Do("press CloudSync");
