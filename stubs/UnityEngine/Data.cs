@@ -19,14 +19,18 @@ namespace UnityEngine
         }
 
         private static Store _store;
+        private static string _storePath;
 
         private static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
+        /// <summary>The prefs of the data folder in force, read again when it changes.</summary>
         private static Store Data
         {
             get
             {
-                if (_store != null) return _store;
+                if (_store != null && _storePath == FilePath) return _store;
+                _store = null;
+                _storePath = FilePath;
                 try
                 {
                     if (File.Exists(FilePath)) _store = JsonSerializer.Deserialize<Store>(File.ReadAllText(FilePath));
