@@ -73,7 +73,11 @@ namespace Host
                 }
 
                 if (UnityPlayer.QuitRequested) break;
+
+                // A press, click or tap touches the screen during the frame that follows it.
+                UnityPlayer.TouchCount = command == "press" || command == "click" || command == "tap" ? 1 : 0;
                 UnityPlayer.Step();
+                UnityPlayer.TouchCount = 0;
                 Print();
             }
 
