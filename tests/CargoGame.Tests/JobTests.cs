@@ -275,7 +275,7 @@ namespace CargoGame.Tests
                 game.Quit();
             }
 
-            using (var again = AtMainMenu(settings: null, dataPath: dataPath))
+            using (var again = AtMainMenu(dataPath: dataPath))
             {
                 Assert.Contains("options: sound off | hd effects off", again.Do("press ShowOptionsMenu"));
             }
