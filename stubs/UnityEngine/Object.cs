@@ -122,6 +122,8 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => UnityPlayer.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
+
+        public void StopAllCoroutines() => UnityPlayer.StopCoroutines(this);
     }
 
     public class YieldInstruction

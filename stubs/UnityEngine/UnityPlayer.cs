@@ -246,6 +246,14 @@ namespace UnityEngine
             return coroutine;
         }
 
+        internal static void StopCoroutines(MonoBehaviour owner)
+        {
+            foreach (var c in Coroutines)
+            {
+                if (ReferenceEquals(c.Owner, owner)) c.Stop();
+            }
+        }
+
         private static void StopDeadCoroutines()
         {
             foreach (var c in Coroutines)

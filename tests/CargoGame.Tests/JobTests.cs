@@ -213,6 +213,15 @@ namespace CargoGame.Tests
                 game.Do("wait 3");
                 Assert.Contains("speed x1", game.Screen);
                 Assert.EndsWith("on Road", game.Line("truck "));
+
+                // Quitting from a pause in level 1's start countdown, before its tutorial freezes time.
+                game.Do("press PauseGame");
+                game.Do("press QuitLevel");
+                game.WaitFor("page: MAIN");
+                StartLevel(game, 1);
+                Assert.Contains("page: GAME_PAUSE", game.Do("press PauseGame"));
+                game.Do("press QuitLevel");
+                game.WaitFor("page: MAIN");
             }
         }
 

@@ -1573,9 +1573,11 @@ namespace Assets.Scripts
 
         /// <summary>
         /// Order matters here. The timescale reset comes first, so that after a pause the ad's
-        /// status wait and then the loader fade advance. The screen is fully covered before
-        /// GameQuit rebuilds the level grid and the main menu is shown under the loader. It is
-        /// revealed last.
+        /// status wait and then the loader fade advance. The level's start is stopped with it, so a
+        /// countdown held by the pause cannot, once time runs again, start the level or let its
+        /// tutorial freeze time behind the loader. The screen is fully covered before GameQuit
+        /// rebuilds the level grid and the main menu is shown under the loader. It is revealed
+        /// last.
         /// </summary>
         private IEnumerator QuitLevelCoroutine()
         {
@@ -1583,6 +1585,7 @@ namespace Assets.Scripts
 
             // Make sure that Time.timeScale was set to 1f before quit the level
             Time.timeScale = 1f;
+            GameController.Instance.StopAllCoroutines();
 
             yield return StartCoroutine(AdsManager.Instance().ShowInterstirialAdCoroutine());
 
