@@ -87,7 +87,7 @@ namespace Host
 
         /// <summary>
         /// A tap on the button or toggle that the scene wires to this UiManager method: a toggle
-        /// flips first, as the method reads its new state.
+        /// flips, and its wiring calls the method, which reads the new state.
         /// </summary>
         private static void Press(string method)
         {
@@ -103,6 +103,7 @@ namespace Host
             {
                 var toggle = ui.transform.Find("MenuContainer/OptionsMenu/Group/toggle" + method.Substring(6)).GetComponent<Toggle>();
                 toggle.isOn = !toggle.isOn;
+                return;
             }
 
             try
@@ -160,14 +161,14 @@ namespace Host
                 {
                     Console.WriteLine("options: sound " + (options.Find("toggleSound").GetComponent<Toggle>().isOn ? "on" : "off") +
                                       " | hd effects " + (options.Find("toggleHdEffects").GetComponent<Toggle>().isOn ? "on" : "off") +
-                                      " | shadows " + QualitySettings.shadows + " | language " + AppState.Translate.LanguageId);
+                                      " | language " + AppState.Translate.LanguageId);
                 }
 
                 var stars = ui.transform.Find("MenuContainer/InGameGameComplete/StarsGroup");
                 if (stars.gameObject.activeInHierarchy) Console.WriteLine("stars: " + Stars(stars));
             }
 
-            Console.WriteLine("coins: " + AppState.GameData.CoinCount + " | scene: " + AppState.LoadedScene);
+            Console.WriteLine("coins: " + AppState.GameData.CoinCount + " | scene: " + AppState.LoadedScene + " | shadows " + QualitySettings.shadows);
 
             var controller = GameController.Instance;
             if (controller != null)

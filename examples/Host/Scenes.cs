@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Assets.Scripts;
 using Assets.Scripts.Entities;
 using UnityEngine;
@@ -135,7 +136,12 @@ namespace Host
             var english = ScriptableObject.CreateInstance<Languages>();
             english.name = "English";
             english.LanguageImage = new Sprite { name = "LanguageImage" };
-            Config.Languages = new[] { english };
+
+            // The second language, its texts read from Turkish.json beside the host.
+            var turkish = JsonUtility.FromJson<Languages>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Turkish.json")));
+            turkish.name = "Turkish";
+            turkish.LanguageImage = new Sprite { name = "LanguageImage" };
+            Config.Languages = new[] { english, turkish };
 
             Config.VehicleAndStationMaterials = new Material[4];
             for (var i = 0; i < 4; i++) Config.VehicleAndStationMaterials[i] = new Material { name = "Package-" + (i + 1) };
@@ -212,7 +218,16 @@ namespace Host
             canvas.transform.Find("MenuContainer/MainMenu/btnAchievements").gameObject.SetActive(false);
             canvas.transform.Find("MenuContainer/MainMenu/btnLeaderboards").gameObject.SetActive(false);
             tutorials.gameObject.SetActive(false);
-            canvas.AddComponent<UiManager>();
+            var ui = canvas.AddComponent<UiManager>();
+
+            // The options toggles start on, and a change calls the UiManager method that reads it.
+            var options = canvas.transform.Find("MenuContainer/OptionsMenu/Group");
+            var sound = options.Find("toggleSound").GetComponent<Toggle>();
+            sound.isOn = true;
+            sound.onValueChanged.AddListener(isOn => ui.ToggleSound());
+            var hdEffects = options.Find("toggleHdEffects").GetComponent<Toggle>();
+            hdEffects.isOn = true;
+            hdEffects.onValueChanged.AddListener(isOn => ui.ToggleHdEffects());
         }
 
         private static void Stars(Transform group)

@@ -271,22 +271,27 @@ namespace CargoGame.Tests
         }
 
         [Fact]
-        public void OptionsToggleSoundAndHdEffectsAndKeepThemForTheNextStart()
+        public void OptionsToggleSoundHdEffectsAndLanguageAndApplyThemAtTheNextStart()
         {
             string dataPath;
             using (var game = AtMainMenu(Progress(0)))
             {
                 dataPath = game.DataPath;
-                Assert.Contains("options: sound on | hd effects on | shadows All | language en", game.Do("press ShowOptionsMenu"));
+                Assert.Contains("options: sound on | hd effects on | language en", game.Do("press ShowOptionsMenu"));
                 Assert.Contains("volume 0", game.Do("press ToggleSound"));
-                Assert.Contains("options: sound off | hd effects off | shadows Disable", game.Do("press ToggleHdEffects"));
-                Assert.Contains("language en", game.Do("press ToggleLanguage"));
+                Assert.Contains("shadows Disable", game.Do("press ToggleHdEffects"));
+                Assert.Contains("OptionsMenu [Ayarlar / Geri / Ses / HD Efektler / Türkçe", game.Do("press ToggleLanguage"));
+                Assert.Contains("OptionsMenu [Options / Back / Sound / HD Effects / English", game.Do("press ToggleLanguage"));
+                game.Do("press ToggleLanguage");
                 game.Quit();
             }
 
             using (var again = AtMainMenu(dataPath: dataPath))
             {
-                Assert.Contains("options: sound off | hd effects off", again.Do("press ShowOptionsMenu"));
+                Assert.Contains("MainMenu [OYNAMAK İÇİN DOKUN", again.Screen);
+                Assert.Contains("shadows Disable", again.Screen);
+                Assert.Contains("volume 0", again.Screen);
+                Assert.Contains("options: sound off | hd effects off | language tr", again.Do("press ShowOptionsMenu"));
             }
         }
 
