@@ -24,16 +24,18 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (var listener in _listeners.ToArray())
+            foreach (var listener in _listeners.ToArray()) Call(() => listener());
+        }
+
+        internal static void Call(Action listener)
+        {
+            try
             {
-                try
-                {
-                    listener();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                listener();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
             }
         }
     }
@@ -48,17 +50,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (var listener in _listeners.ToArray())
-            {
-                try
-                {
-                    listener(arg0);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
+            foreach (var listener in _listeners.ToArray()) UnityEvent.Call(() => listener(arg0));
         }
     }
 }
