@@ -127,8 +127,8 @@ public class GameServicesManager
 
     private void OnReadFromCloud(SavedGameRequestStatus status, byte[] data)
     {
-        // the data is loaded from the cloud
-        if (status == SavedGameRequestStatus.Success)
+        // the data is loaded from the cloud; a snapshot that was never saved holds no bytes
+        if (status == SavedGameRequestStatus.Success && data.Length > 0)
         {
             var binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             // The binder limits which types can be deserialized, so cloud bytes cannot create

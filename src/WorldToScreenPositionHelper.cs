@@ -31,7 +31,7 @@ public class WorldToScreenPositionHelper : MonoBehaviour
         if (_targetObject == null)
         {
             _targetObject = GameObject.FindGameObjectWithTag(TargetObjectTag);
-            _targetObjectTransform = _targetObject.GetComponent<Transform>();
+            _targetObjectTransform = _targetObject != null ? _targetObject.GetComponent<Transform>() : null;
         }
 
         //it should be exact for 4:3 reslolution . but use CanvasScaler component for best result.

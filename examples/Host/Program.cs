@@ -166,6 +166,9 @@ namespace Host
 
                 var stars = ui.transform.Find("MenuContainer/InGameGameComplete/StarsGroup");
                 if (stars.gameObject.activeInHierarchy) Console.WriteLine("stars: " + Stars(stars));
+
+                var badge = ui.transform.Find("MenuContainer/InGameGameComplete/Panel/ScoreGroup/Image");
+                if (badge.gameObject.activeInHierarchy) Console.WriteLine("score badge: " + badge.GetComponent<Image>().sprite.name);
             }
 
             Console.WriteLine("coins: " + AppState.GameData.CoinCount + " | scene: " + AppState.LoadedScene + " | shadows " + QualitySettings.shadows);

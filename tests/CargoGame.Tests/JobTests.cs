@@ -128,6 +128,7 @@ namespace CargoGame.Tests
                 game.PlayLevel();
                 game.WaitFor("page: GAME_COMPLETE");
                 Assert.Contains("stars: 3", game.Screen);
+                Assert.Contains("score badge: NewHighScore", game.Screen);
                 Assert.Contains("level: packages 3/3 | health 3", game.Screen);
                 Assert.Equal(coins + 50, game.Coins);
                 Assert.Contains("reported to 'LEADERBOARD_TOP_SCORE_ID'", game.Transcript);
@@ -213,6 +214,11 @@ namespace CargoGame.Tests
                 game.Do("wait 3");
                 Assert.Contains("speed x1", game.Screen);
                 Assert.EndsWith("on Road", game.Line("truck "));
+
+                // A pause while sped up stops time too.
+                game.Do("press ToggleSpeed");
+                Assert.Contains("speed x0", game.Do("press PauseGame"));
+                Assert.Contains("speed x1", game.Do("press ResumeGame") + game.Do("wait 3"));
 
                 // Quitting from a pause in level 1's start countdown, before its tutorial freezes time.
                 game.Do("press PauseGame");
@@ -363,6 +369,13 @@ namespace CargoGame.Tests
         {
             using (var game = AtMainMenu(Progress(1)))
             {
+                // Before any cloud save the snapshot holds nothing, and the progress stays.
+                game.Do("press ShowOptionsMenu");
+                game.Do("press CloudSync");
+                game.Do("wait 0.5");
+                Assert.DoesNotContain("Exception", game.Transcript);
+                Assert.Equal(300, game.Coins);
+
                 StartLevel(game, 2);
                 game.PlayLevel();
                 game.Do("wait 0.5");

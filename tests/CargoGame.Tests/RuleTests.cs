@@ -109,11 +109,26 @@ namespace CargoGame.Tests
             Assert.Equal(20, data.GetLevelResult(1, LevelType.Classic).Score);
             Assert.Null(data.GetLevelResult(2, LevelType.Classic));
 
+            // A level completed before the one ahead of it keeps its own place.
+            data.SetCompletedLevel(3, LevelType.Classic, new LevelResult { Star = 2, Score = 30 });
+            Assert.Null(data.GetLevelResult(2, LevelType.Classic));
+            Assert.Equal(30, data.GetLevelResult(3, LevelType.Classic).Score);
+            data.SetCompletedLevel(2, LevelType.Classic, new LevelResult { Star = 1, Score = 25 });
+            Assert.Equal(25, data.GetLevelResult(2, LevelType.Classic).Score);
+            Assert.Equal(30, data.GetLevelResult(3, LevelType.Classic).Score);
+
             data.SetCompletedLevel(1, LevelType.Endless, new LevelResult { Star = 1, Score = 40 });
             data.SetCompletedLevel(1, LevelType.Endless, new LevelResult { Star = 1, Score = 30 });
             Assert.Equal(40, data.GetLevelResult(1, LevelType.Endless).Score);
             Assert.Null(data.GetLevelResult(0, LevelType.Endless));
             Assert.Throws<IndexOutOfRangeException>(() => data.SetCompletedLevel(3, LevelType.Endless, new LevelResult()));
+        }
+
+        [Fact]
+        public void EachRoundOfVehicleColoursCanComeInEitherOrder()
+        {
+            var rounds = Enumerable.Range(0, 50).Select(i => string.Join(",", Utilities.RandomRange(0, 2))).Distinct();
+            Assert.Equal(new[] { "0,1", "1,0" }, rounds.OrderBy(round => round));
         }
 
         [Theory]
@@ -164,6 +179,10 @@ namespace CargoGame.Tests
             var gifts = Enumerable.Range(0, 200).Select(i => GiftManager.GetRandomCoinGift()).ToList();
             Assert.Equal(new[] { 50, 100, 150, 200 }, gifts.Select(gift => gift.Count).Distinct().OrderBy(count => count));
             Assert.All(gifts, gift => Assert.Equal(gift.Count + " coins", gift.Text));
+
+            var anyGifts = Enumerable.Range(0, 200).Select(i => GiftManager.GetRandomGift()).ToList();
+            Assert.Equal(Enum.GetValues<Gift>(), anyGifts.Select(gift => gift.Type).Distinct().OrderBy(type => type));
+            Assert.Contains(anyGifts, gift => gift.Text == "1 VehicleRepair");
         }
 
         [Fact]

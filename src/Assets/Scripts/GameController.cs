@@ -334,10 +334,10 @@ namespace Assets.Scripts
             {
                 // Swaps position i modulo StationCount with a random slot, three passes over the
                 // stations. The int Range excludes its upper bound, so the random slot runs from 0
-                // to StationCount - 2.
+                // to StationCount - 1.
                 for (int i = 0; i < AppState.StationCount * 3; i++)
                 {
-                    int randomIndex = UnityEngine.Random.Range(0, AppState.StationCount - 1);
+                    int randomIndex = UnityEngine.Random.Range(0, AppState.StationCount);
 
                     int firstElementIndex = i % AppState.StationCount;
                     Material temp = _vehicleAndStationMaterials[firstElementIndex];
@@ -374,8 +374,8 @@ namespace Assets.Scripts
                     {
                         // A round whose first color equals the last color of the previous round is
                         // dropped and retried, so the same color never comes twice in a row across
-                        // rounds.
-                        if (j > 0 && i == 0 && previousItemIndex == randItem[0])
+                        // rounds; a single station has no other color to start with.
+                        if (j > 0 && i == 0 && previousItemIndex == randItem[0] && AppState.StationCount > 1)
                         {
                             j--;
                             break;
@@ -497,7 +497,6 @@ namespace Assets.Scripts
         {
             // Stopping the creator here means resuming must start a new one; ResumeGameCoroutine
             // does that.
-            Time.timeScale = 0f;
             AppState.IsGamePlaying = false;
 
             if (AppState.IsSpeedUp)
@@ -505,6 +504,9 @@ namespace Assets.Scripts
                 // Speed-up is switched off so the pause does not keep the speeded-up state.
                 EventBus.SpeedToggled(false);
             }
+
+            // Set after the speed toggle, whose handler sets timeScale back to 1.
+            Time.timeScale = 0f;
 
             if (_vehicleCreatorCoroutine == null)
             {

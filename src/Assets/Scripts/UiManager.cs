@@ -521,6 +521,7 @@ namespace Assets.Scripts
                     int indexToUI = i % itemCount;
 
                     var result = results[i];
+                    if (result == null) continue;
                     var btnLevel = _levelButtonsGroup.GetChild(indexToUI);
                     var starTransform = btnLevel.Find("Stars");
 
@@ -642,7 +643,7 @@ namespace Assets.Scripts
             EventBus.SpeedToggled(false);
 
             _transform.Find("MenuContainer/InGameGameComplete/Panel/ScoreGroup/Image").GetComponent<Image>().sprite =
-                _levelsPreviousScore <= score ? GameConfig.Instance.Score : GameConfig.Instance.NewHighScore;
+                _levelsPreviousScore <= score ? GameConfig.Instance.NewHighScore : GameConfig.Instance.Score;
 
             _transform.Find("MenuContainer/InGameGameComplete/Panel/EarnedCoins/coinValue").GetComponent<Text>().text =
                 string.Format(AppState.Translate.XCoins, coinCount);

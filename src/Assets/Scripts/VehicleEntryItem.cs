@@ -55,7 +55,7 @@ namespace Assets.Scripts
             }
             
             // Only the first two directions of an item are followed.
-            if (direction.ConnectedLevelItem.Directions.Length > 1)
+            if (direction.ConnectedLevelItem.Directions != null && direction.ConnectedLevelItem.Directions.Length > 1)
             {
                 CalculatePathLength(direction.ConnectedLevelItem.Directions[1]);
             }

@@ -68,12 +68,12 @@ namespace Assets.Scripts.Entities
                 Dictionary<int, LevelResult> levelResult1 = _completedClassicLevels;
 
                 // Seeds the map from saved results, treating each array position as its level
-                // index. This runs only once per GameData instance, so later external changes to
-                // Results are not picked up.
+                // index and skipping unplayed (null) positions. This runs only once per GameData
+                // instance, so later external changes to Results are not picked up.
                 if (levelResultGroup != null && levelResult1.Count == 0)
                     for (int i = 0; i < levelResultGroup.Length; i++)
                     {
-                        levelResult1.Add(i, levelResultGroup[i]);
+                        if (levelResultGroup[i] != null) levelResult1.Add(i, levelResultGroup[i]);
                     }
 
                 // daha önce oynanmışsa best score ve star tut
@@ -95,15 +95,15 @@ namespace Assets.Scripts.Entities
                     levelResult1.Add(levelIndex, levelResult);
                 }
 
-                // Rebuilds the array in dictionary key order, not sorted by index. GetLevelResult
-                // reads it by position, so this only lines up when levels complete in order with
-                // no gaps. For example, completing level 2 before 1 gives Results = [r0, r2, r1].
+                // Rebuilds the array with each result at its level index, since GetLevelResult reads
+                // it by position. A level not completed yet stays null; for example, completing
+                // level 2 before 1 gives Results = [r0, null, r2].
                 int[] keys = levelResult1.Keys.ToArray();
                 int keyCount = keys.Length;
-                levelResultGroup = new LevelResult[keyCount];
+                levelResultGroup = new LevelResult[keys.Max() + 1];
                 for (int i = 0; i < keyCount; i++)
                 {
-                    levelResultGroup[i] = levelResult1[keys[i]];
+                    levelResultGroup[keys[i]] = levelResult1[keys[i]];
                 }
 
                 CompletedClassicLevels.Results = levelResultGroup;

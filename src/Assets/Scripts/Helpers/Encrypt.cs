@@ -12,7 +12,7 @@ namespace Assets.Scripts.Helpers
         /// </summary>
         public static string Encode(string text)
         {
-            var hashCryptoServiceProvider = new SHA256Managed();
+            using var hashCryptoServiceProvider = new SHA256Managed();
             var hashByteArray = hashCryptoServiceProvider.ComputeHash(
                 Encoding.UTF8.GetBytes(text),
                 0, Encoding.UTF8.GetByteCount(text));

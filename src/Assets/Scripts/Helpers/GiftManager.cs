@@ -24,10 +24,10 @@ namespace Assets.Scripts.Helpers
 
         public static GiftStruct GetRandomGift()
         {
-            // Range with integer bounds excludes the upper bound, so index 0 is never chosen. Gift
-            // values are assumed to run from 0 to the count minus 1.
+            // Gift values run from 1 to the count; Range with integer bounds excludes the upper
+            // bound, so it is one past the count.
             var randomGiftIndex =
-                UnityEngine.Random.Range(1, Enum.GetNames(typeof(Gift)).Length);
+                UnityEngine.Random.Range(1, Enum.GetNames(typeof(Gift)).Length + 1);
 
             var randomGift = new GiftStruct
             {
@@ -39,7 +39,6 @@ namespace Assets.Scripts.Helpers
             if (randomGift.Type == Gift.Coin)
                 randomGift.Count = GetRandomCoinGiftCount();
 
-            // GiftToText handles only Coin, so any other drawn gift type throws here.
             randomGift.Text = GiftToText(randomGift.Type, randomGift.Count);
 
             return randomGift;
@@ -109,6 +108,11 @@ namespace Assets.Scripts.Helpers
             {
                 case Gift.Coin:
                     return string.Format(AppState.Translate.XCoins, count);
+                case Gift.VehicleRepair:
+                case Gift.VehicleSpeedUp:
+                case Gift.GameSlowDown:
+                case Gift.AdditionalTime:
+                    return count + " " + gift;
                 default:
                     throw new Exception("Wrong gift type to translate: " + gift);
             }

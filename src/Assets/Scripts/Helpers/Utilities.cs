@@ -34,7 +34,7 @@ namespace Assets.Scripts.Helpers
             for (int i = 0; i < count * 2; i++)
             {
                 var index1 = i % count;
-                var index2 = Random.Range(0, count - 1);
+                var index2 = Random.Range(0, count);
 
                 int temp = items[index1];
                 items[index1] = items[index2];
