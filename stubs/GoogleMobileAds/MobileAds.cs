@@ -1,7 +1,9 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api): no ads are fetched. Every load succeeds
-// and every shown ad opens (and rewards) and closes, each answer on a later frame as the SDK answers;
-// each ad shown or hidden is logged, so a run shows where ads appear.
+// and every shown ad opens (and rewards) and closes, each answer on a later frame and, as the SDK
+// answers, on a thread of its own (the frame waits for it); each ad shown or hidden is logged, so a run
+// shows where ads appear.
 using System;
+using System.Threading.Tasks;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -13,7 +15,7 @@ namespace GoogleMobileAds.Api
             Debug.Log("[Ads] initialized (" + appId + ")");
         }
 
-        // Runs each step on its own frame, the first on the next frame.
+        // Runs each step on its own frame, the first on the next frame, each on another thread.
         internal static void OnLaterFrames(params Action[] steps) => Run(steps, 0);
 
         // How long a shown ad stays on screen before the player closes it.
@@ -42,7 +44,7 @@ namespace GoogleMobileAds.Api
                 {
                     try
                     {
-                        steps[index]();
+                        Task.Run(steps[index]).GetAwaiter().GetResult();
                     }
                     finally
                     {

@@ -88,7 +88,11 @@ namespace UnityEngine
         public static float timeScale
         {
             get { return _timeScale; }
-            set { _timeScale = Math.Max(0f, value); }
+            set
+            {
+                UnityPlayer.MainThreadOnly("set_timeScale");
+                _timeScale = Math.Max(0f, value);
+            }
         }
 
         /// <summary>UnityPlayer.FrameStep scaled by timeScale.</summary>

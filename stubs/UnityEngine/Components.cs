@@ -87,9 +87,20 @@ namespace UnityEngine
         private bool _playing;
         private bool _paused;
         private int _endFrame;
+        private float _volume = 1f;
 
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
+
+        public float volume
+        {
+            get { return _volume; }
+            set
+            {
+                UnityPlayer.MainThreadOnly("set_volume");
+                _volume = value;
+            }
+        }
+
         public bool loop { get; set; }
 
         /// <summary>A clip that does not loop ends after its length.</summary>

@@ -28,6 +28,7 @@ namespace UnityEngine
         {
             get
             {
+                UnityPlayer.MainThreadOnly("PlayerPrefs");
                 if (_store != null && _storePath == FilePath) return _store;
                 _store = null;
                 _storePath = FilePath;

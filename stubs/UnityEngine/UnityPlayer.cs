@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -38,6 +39,7 @@ namespace UnityEngine
         private static readonly object Gate = new object();
         private static List<Action> _nextFrame = new List<Action>();
         private static bool _building;
+        private static Thread _mainThread;
 
         /// <summary>Runs the action at the start of the next frame (services answer this way).</summary>
         public static void NextFrame(Action action)
@@ -45,6 +47,15 @@ namespace UnityEngine
             lock (Gate)
             {
                 _nextFrame.Add(action);
+            }
+        }
+
+        /// <summary>As in Unity, the engine's calls throw on any thread but the one that runs the frames.</summary>
+        internal static void MainThreadOnly(string member)
+        {
+            if (_mainThread != null && Thread.CurrentThread != _mainThread)
+            {
+                throw new InvalidOperationException(member + " can only be called from the main thread.");
             }
         }
 
@@ -64,6 +75,7 @@ namespace UnityEngine
         /// <summary>Loads the first scene at once (build, Awake, sceneLoaded); the next Step starts it.</summary>
         public static void Start(string firstScenePathOrName)
         {
+            _mainThread = Thread.CurrentThread;
             var key = ResolveScene(firstScenePathOrName);
             if (key != null) LoadNow(key, LoadSceneMode.Single);
         }

@@ -265,7 +265,7 @@ namespace Assets.Scripts
             {
                 UnityMainThreadDispatcher.Instance().Enqueue(StopCheckingIdleModeAd);
                 AnalyticsEvent.AdStart(false, AdvertisingNetwork.AdMob, "interstitial_ad");
-                SoundManager.Instance().MuteVolume(true);
+                UnityMainThreadDispatcher.Instance().Enqueue(() => SoundManager.Instance().MuteVolume(true));
                 _isInterstitialAdActive = true;
             };
 
@@ -279,7 +279,7 @@ namespace Assets.Scripts
             {
                 AnalyticsEvent.AdComplete(false, AdvertisingNetwork.AdMob, "interstitial_ad");
                 // Restores sound to the saved preference; a missing key counts as enabled.
-                SoundManager.Instance().MuteVolume(PlayerPrefs.GetInt("IsSoundEnabled", 1) <= 0);
+                UnityMainThreadDispatcher.Instance().Enqueue(() => SoundManager.Instance().MuteVolume(PlayerPrefs.GetInt("IsSoundEnabled", 1) <= 0));
                 // Close time in Unix seconds is the base for the frequency cap.
                 _lastInterstitialAdShownTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
                 _isInterstitialAdActive = false;
@@ -358,7 +358,7 @@ namespace Assets.Scripts
 
         private void HandleOnRewardAdClosed(object obj, EventArgs eventArgs)
         {
-            Time.timeScale = 1;
+            UnityMainThreadDispatcher.Instance().Enqueue(() => Time.timeScale = 1);
             AppState.IsGamePlaying = true;
             AppState.IsRewardAdLoaded = false;
             UnityMainThreadDispatcher.Instance().Enqueue(EventBus.RewardAdClosed);
