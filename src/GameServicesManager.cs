@@ -17,10 +17,6 @@ public class GameServicesManager
 
     private static GameServicesManager _instance;
 
-    public GameServicesManager()
-    {
-    }
-
     /// <summary>
     /// The instance is created lazily without locking, so it is meant to be used from the main
     /// thread.
@@ -52,16 +48,16 @@ public class GameServicesManager
                 Social.ReportProgress(GPGSIds.achievement_login, 100.0f, (_) => { });
                 Social.LoadAchievements(EventBus.AchievementsLoaded);
 
-                var leader1 = Social.CreateLeaderboard();
-                var leader2 = Social.CreateLeaderboard();
+                var topScoreLeaderboard = Social.CreateLeaderboard();
+                var packageComboLeaderboard = Social.CreateLeaderboard();
 
-                leader1.id = GPGSIds.leaderboard_top_score; //unique leaderboardid number for a leader                                       
+                topScoreLeaderboard.id = GPGSIds.leaderboard_top_score; //unique leaderboardid number for a leader                                       
                 // Both leaderboards report through the same event, so a listener receives two
                 // callbacks with no way to tell which board each came from.
-                leader1.LoadScores(EventBus.LeaderboardScoresLoaded); // call the function to load the leadboard, the parameter matches authenticate callback
+                topScoreLeaderboard.LoadScores(EventBus.LeaderboardScoresLoaded); // call the function to load the leadboard, the parameter matches authenticate callback
 
-                leader2.id = GPGSIds.leaderboard_package_combo; //unique id number for a leader                                       
-                leader2.LoadScores(EventBus.LeaderboardScoresLoaded);
+                packageComboLeaderboard.id = GPGSIds.leaderboard_package_combo; //unique id number for a leader                                       
+                packageComboLeaderboard.LoadScores(EventBus.LeaderboardScoresLoaded);
             }
         });
     }

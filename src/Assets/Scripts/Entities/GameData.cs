@@ -64,22 +64,21 @@ namespace Assets.Scripts.Entities
         {
             if (levelType == LevelType.Classic)
             {
-                LevelResult[] levelResultGroup = CompletedClassicLevels.Results;
-                Dictionary<int, LevelResult> levelResult1 = _completedClassicLevels;
+                LevelResult[] results = CompletedClassicLevels.Results;
 
                 // Seeds the map from saved results, treating each array position as its level
                 // index and skipping unplayed (null) positions. This runs only once per GameData
                 // instance, so later external changes to Results are not picked up.
-                if (levelResultGroup != null && levelResult1.Count == 0)
-                    for (int i = 0; i < levelResultGroup.Length; i++)
+                if (results != null && _completedClassicLevels.Count == 0)
+                    for (int i = 0; i < results.Length; i++)
                     {
-                        if (levelResultGroup[i] != null) levelResult1.Add(i, levelResultGroup[i]);
+                        if (results[i] != null) _completedClassicLevels.Add(i, results[i]);
                     }
 
                 // daha önce oynanmışsa best score ve star tut
-                if (levelResult1.ContainsKey(levelIndex))
+                if (_completedClassicLevels.ContainsKey(levelIndex))
                 {
-                    LevelResult previousLevelResult = levelResult1[levelIndex];
+                    LevelResult previousLevelResult = _completedClassicLevels[levelIndex];
                     // Keeps the best star and score independently, so the stored pair can come
                     // from different runs. For example, a previous (3 stars, 100) plus a new (2,
                     // 150) stores (3, 150).
@@ -88,33 +87,32 @@ namespace Assets.Scripts.Entities
 
                     // The passed object itself is stored and mutated, so the caller's instance now
                     // holds the merged best values.
-                    levelResult1[levelIndex] = levelResult;
+                    _completedClassicLevels[levelIndex] = levelResult;
                 }
                 else
                 {
-                    levelResult1.Add(levelIndex, levelResult);
+                    _completedClassicLevels.Add(levelIndex, levelResult);
                 }
 
                 // Rebuilds the array with each result at its level index, since GetLevelResult reads
                 // it by position. A level not completed yet stays null; for example, completing
                 // level 2 before 1 gives Results = [r0, null, r2].
-                int[] keys = levelResult1.Keys.ToArray();
+                int[] keys = _completedClassicLevels.Keys.ToArray();
                 int keyCount = keys.Length;
-                levelResultGroup = new LevelResult[keys.Max() + 1];
+                results = new LevelResult[keys.Max() + 1];
                 for (int i = 0; i < keyCount; i++)
                 {
-                    levelResultGroup[keys[i]] = levelResult1[keys[i]];
+                    results[keys[i]] = _completedClassicLevels[keys[i]];
                 }
 
-                CompletedClassicLevels.Results = levelResultGroup;
+                CompletedClassicLevels.Results = results;
             }
             else if (levelType == LevelType.Endless)
             {
-                LevelResult completedLevelResult;
                 // levelIndex must be 0..2, since the array is fixed at three slots; an outside
                 // index throws. A slot may be null until first played, which the null-coalescing
                 // below treats as 0.
-                completedLevelResult = CompletedEndlessLevels[levelIndex];
+                LevelResult completedLevelResult = CompletedEndlessLevels[levelIndex];
 
                 levelResult.Score = Mathf.Max(completedLevelResult?.Score ?? 0, levelResult.Score);
                 levelResult.Star = Mathf.Max(completedLevelResult?.Star ?? 0, levelResult.Star);

@@ -11,10 +11,6 @@ namespace Assets.Scripts.Helpers
         private static LanguageManager _instance;
         private Languages[] _allLanguages;
 
-        public LanguageManager()
-        {
-        }
-
         public static LanguageManager Instance => _instance ?? (_instance = new LanguageManager());
 
         /// <summary>

@@ -4,10 +4,10 @@ namespace Assets.Scripts.Helpers
 {
     public class Movement
     {
-        private const float Degree90 = (float) (Mathf.PI * 0.5f);
-        private const float Degree180 = (float) Mathf.PI;
-        private const float Degree270 = (float) (Mathf.PI * 1.5f);
-        private const float Degree360 = (float) (Mathf.PI * 2f);
+        private const float Degree90 = Mathf.PI * 0.5f;
+        private const float Degree180 = Mathf.PI;
+        private const float Degree270 = Mathf.PI * 1.5f;
+        private const float Degree360 = Mathf.PI * 2f;
         public Vector3 From;
         public Vector3 To;
         public int TrigonometricArea;

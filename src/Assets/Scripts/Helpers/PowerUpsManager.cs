@@ -1,5 +1,4 @@
 using Assets.Scripts.Assets;
-using Assets.Scripts.Entities;
 using UnityEngine;
 
 namespace Assets.Scripts.Helpers
@@ -11,8 +10,7 @@ namespace Assets.Scripts.Helpers
 			var coin = PowerUpsToCoin(powerUps);
 			if (!HasEnoughCoins(powerUps)) return false;
 			if (!IncreasePowerUp(powerUps)) return false;
-			GameData data = AppState.GameData;
-            data.CoinCount -= coin;
+            AppState.GameData.CoinCount -= coin;
             GameDataManager.Instance.Save();
 			return true;
 		}
