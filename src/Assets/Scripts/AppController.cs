@@ -146,7 +146,7 @@ namespace Assets.Scripts
         {
             // A receipt for this product means ads were bought off; anything else enables ads
             // again.
-            Product product = controller.products.WithID("cargomania.removeads");
+            Product product = controller.products.WithID(IAPManager.PRODUCT_REMOVEADS);
 
             if ((product != null) && product.hasReceipt)
             {

@@ -669,7 +669,7 @@ namespace Assets.Scripts
         {
             // Unity loads a scene at the end of the frame, so the cleanup below still runs on this
             // object.
-            SceneManager.LoadScene("Main");
+            SceneManager.LoadScene(AppController.MainScene);
             ObjectPool.Instance.HideAll();
 
             if (_vehicleCreatorCoroutine == null)

@@ -134,7 +134,7 @@ namespace Assets.Scripts
 
             // sceneLoaded does not fire for the scene already open when this starts, so menu music
             // for a first-loaded Main scene has to be started here.
-            if (SceneManager.GetActiveScene().name == "Main")
+            if (SceneManager.GetActiveScene().name == AppController.MainScene)
             {
                 _sourceMenuMusic.Play();
             }
@@ -258,7 +258,7 @@ namespace Assets.Scripts
         /// </summary>
         private void HandleOnSceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
         {
-            if ("Main" == scene.name)
+            if (AppController.MainScene == scene.name)
             {
                 _sourceLevelMusic.Stop();
                 _sourceTruckDrivingEffect.Stop();

@@ -55,7 +55,7 @@ namespace Assets.Scripts
             // least that long.
             yield return new WaitForSeconds(WaitTimeBeforeStartLoadingGame);
 
-            var sceneLoader = SceneManager.LoadSceneAsync(GiftManager.HasDailyGift() ? "DailyGift" : "Main");
+            var sceneLoader = SceneManager.LoadSceneAsync(GiftManager.HasDailyGift() ? AppController.DailyGiftScene : AppController.MainScene);
             // With activation held back, an async load stops at progress 0.9 until activation is
             // allowed again.
             sceneLoader.allowSceneActivation = false;

@@ -161,7 +161,7 @@ namespace Assets.Scripts
             // Back navigation applies only in the Main scene. Level selection steps back to type
             // selection, and other top pages go to the main menu. On the main menu it asks before
             // quitting, and other pages ignore it.
-            if (Input.GetKeyUp(KeyCode.Escape) && AppState.LoadedScene == "Main")
+            if (Input.GetKeyUp(KeyCode.Escape) && AppState.LoadedScene == AppController.MainScene)
             {
                 if(activeMenuPage == MenuPage.LEVEL_TYPE_SELECTION || activeMenuPage == MenuPage.OPTIONS || activeMenuPage == MenuPage.INFO)
                 {
@@ -383,7 +383,7 @@ namespace Assets.Scripts
             yield return ShowLoader();
 
             // Load first selected level
-            AsyncOperation sceneLoader = SceneManager.LoadSceneAsync("Main", LoadSceneMode.Single);
+            AsyncOperation sceneLoader = SceneManager.LoadSceneAsync(AppController.MainScene, LoadSceneMode.Single);
             // Activation is held back so the scene switches only once loading has reached the 0.9
             // stage, behind the fully opaque loader.
             sceneLoader.allowSceneActivation = false;
@@ -931,7 +931,7 @@ namespace Assets.Scripts
             HideMenus(false);
             HideModals();
 
-            if (scene.name == "Main")
+            if (scene.name == AppController.MainScene)
             {
                 ShowMenu(MenuPage.MAIN);
             }
@@ -1023,16 +1023,16 @@ namespace Assets.Scripts
             {
                 switch (product.definition.id)
                 {
-                    case "cargomania.coins1k":
+                    case IAPManager.PRODUCT_1K_Coin:
                         btn1KCurrency.text = product.metadata.localizedPriceString;
                         break;
-                    case "cargomania.coins5k":
+                    case IAPManager.PRODUCT_5K_Coin:
                         btn5KCurrency.text = product.metadata.localizedPriceString;
                         break;
-                    case "cargomania.coins10k":
+                    case IAPManager.PRODUCT_10K_Coin:
                         btn10KCurrency.text = product.metadata.localizedPriceString;
                         break;
-                    case "cargomania.removeads":
+                    case IAPManager.PRODUCT_REMOVEADS:
                         btnRemoveAdsCurrency.text = product.metadata.localizedPriceString;
                         break;
                 }
@@ -1603,25 +1603,25 @@ namespace Assets.Scripts
 
         public void Buy_1K_COIN()
         {
-            AnalyticsEvent.StoreItemClick(StoreType.Premium, "cargomania.coins1k", "1K Coins");
+            AnalyticsEvent.StoreItemClick(StoreType.Premium, IAPManager.PRODUCT_1K_Coin, "1K Coins");
             IAPManager.Instance.Buy_1K_COIN();
         }
 
         public void Buy_5K_COIN()
         {
-            AnalyticsEvent.StoreItemClick(StoreType.Premium, "cargomania.coins5k", "5K Coins");
+            AnalyticsEvent.StoreItemClick(StoreType.Premium, IAPManager.PRODUCT_5K_Coin, "5K Coins");
             IAPManager.Instance.Buy_5K_COIN();
         }
 
         public void Buy_10K_COIN()
         {
-            AnalyticsEvent.StoreItemClick(StoreType.Premium, "cargomania.coins10k", "10K Coins");
+            AnalyticsEvent.StoreItemClick(StoreType.Premium, IAPManager.PRODUCT_10K_Coin, "10K Coins");
             IAPManager.Instance.Buy_10K_COIN();
         }
 
         public void Buy_Remove_Ads()
         {
-            AnalyticsEvent.StoreItemClick(StoreType.Premium, "cargomania.removeads", "Remove Ads");
+            AnalyticsEvent.StoreItemClick(StoreType.Premium, IAPManager.PRODUCT_REMOVEADS, "Remove Ads");
             IAPManager.Instance.Buy_Remove_Ads();
         }
 
