@@ -40,7 +40,7 @@ public class WorldToScreenPositionHelper : MonoBehaviour
             var camPosition = _levelCamera.WorldToViewportPoint(_targetObjectTransform.position);
             // Rescales for a 4:3 reference. On 16:9, 1.778 / 1.333 = 1.333, so viewport x 0.5
             // becomes 0.667.
-            var transformedX = (((float)Screen.width / (float)Screen.height) / (4f / 3f)) * camPosition.x;
+            var transformedX = (((float)Screen.width / Screen.height) / (4f / 3f)) * camPosition.x;
 
 
             // An 800×600 reference canvas: 0.667 × 800 gives 533 plus the offset.

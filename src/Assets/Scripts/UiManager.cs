@@ -295,9 +295,9 @@ namespace Assets.Scripts
             // Every direct child of MenuContainer is deactivated except a Loader that is already
             // active. This lets a fade that is running keep covering the screen while menus are
             // swapped beneath it.
-            for (int i = 0, childCount = _transform.Find("MenuContainer").transform.childCount; i < childCount; i++)
+            for (int i = 0, childCount = _transform.Find("MenuContainer").childCount; i < childCount; i++)
             {
-                var menu = _transform.Find("MenuContainer").transform.GetChild(i).gameObject;
+                var menu = _transform.Find("MenuContainer").GetChild(i).gameObject;
                 // The condition is true for every child except the Loader when it is active. An
                 // inactive Loader is still switched off, which changes nothing.
                 if (menu.name != "Loader" || !menu.activeSelf)
@@ -417,7 +417,7 @@ namespace Assets.Scripts
             // Pages are 1-based and hold 10 buttons each. For example, page 3 starts at level
             // index 20, and 25 levels give CeilToInt(25/10) = 3 pages.
             int startIndex = (AppState.LevelSelectionMenuCurrentPage - 1) * itemCount;
-            int allPage = Mathf.CeilToInt((float)maxIndex / (float)itemCount);
+            int allPage = Mathf.CeilToInt((float)maxIndex / itemCount);
 
             AppState.LevelSelectionMenuPageCount = allPage;
 
@@ -943,7 +943,7 @@ namespace Assets.Scripts
             if (menuPage == MenuPage.MAIN)
             {
                 _transform
-                    .Find("MenuContainer/MainMenu/Logo").transform
+                    .Find("MenuContainer/MainMenu/Logo")
                     .DOPunchScale(Vector3.one * GameConfig.Instance.GameLogoPunchScaleValue, GameConfig.Instance.GameLogoPunchScaleDuration)
                     .SetDelay(AppState.IsFirstLoad ? 1f : 0f);
 
@@ -1192,13 +1192,13 @@ namespace Assets.Scripts
             // while fading out. Every duration is scaled by SlowDownMultiplier so the timing
             // matches the slowed game. For example, with 2 the hold lasts 2 s.
             _slowMotionCostTransform.DOMoveY(
-                (_slowMotionCostTransform.transform.position.y + 50f), (.3f * durationMultipler));
+                (_slowMotionCostTransform.position.y + 50f), (.3f * durationMultipler));
             _costCanvasGroup.DOFade(1f, 0.3f * durationMultipler);
 
             yield return new WaitForSeconds(1f * durationMultipler);
 
             _slowMotionCostTransform.DOMoveY(
-                _slowMotionCostTransform.transform.position.y + 180f, 0.6f * durationMultipler);
+                _slowMotionCostTransform.position.y + 180f, 0.6f * durationMultipler);
             _costCanvasGroup.DOFade(0f, 0.5f * durationMultipler);
         }
 
@@ -1459,7 +1459,7 @@ namespace Assets.Scripts
         public void LevelSelectionMenu_Next()
         {
             AppState.LevelSelectionMenuCurrentPage = Mathf.Min(
-                    AppState.LevelSelectionMenuCurrentPage = AppState.LevelSelectionMenuCurrentPage + 1, AppState.LevelSelectionMenuPageCount);
+                    AppState.LevelSelectionMenuCurrentPage + 1, AppState.LevelSelectionMenuPageCount);
 
             SetupLevelSelectionMenu();
         }
@@ -1467,7 +1467,7 @@ namespace Assets.Scripts
         public void LevelSelectionMenu_Prev()
         {
             AppState.LevelSelectionMenuCurrentPage = Mathf.Max(
-                AppState.LevelSelectionMenuCurrentPage = AppState.LevelSelectionMenuCurrentPage - 1, 1);
+                AppState.LevelSelectionMenuCurrentPage - 1, 1);
 
             SetupLevelSelectionMenu();
         }
