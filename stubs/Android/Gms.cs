@@ -1,5 +1,5 @@
 // Stand-in for the Google Play services Java bindings (Com.Google.Android.Gms): empty types, only so
-// the first commit's binding interfaces under src/Com compile; nothing calls them.
+// the Play services binding interfaces under src/Com compile; nothing calls them.
 namespace Com.Google.Android.Gms.Common.Api
 {
     public class Status

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CargoGame.Tests
 {
-    /// <summary>One test a job of the game, played through the example host as a player plays it.</summary>
+    /// <summary>Tests of what the game offers a player, each played through the example host as a player plays it.</summary>
     public class JobTests
     {
         private static HostSession AtMainMenu(GameData saved = null, IDictionary<string, string> settings = null, string dataPath = null)

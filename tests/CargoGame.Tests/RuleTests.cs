@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CargoGame.Tests
 {
-    /// <summary>The rules the jobs rest on, run in the test process against the game's own classes.</summary>
+    /// <summary>The rules the game rests on, run in the test process against the game's own classes.</summary>
     public class RuleTests
     {
         static RuleTests()

@@ -1,8 +1,3 @@
-using Assets.Scripts.Entities;
-using System;
-using Assets.Scripts.Helpers;
-using Random = System.Random;
-
 namespace Assets.Scripts
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.Helpers;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Vector3 = UnityEngine.Vector3;
 using System.Text.RegularExpressions;
 
 namespace Assets.Scripts
@@ -91,8 +90,7 @@ namespace Assets.Scripts
                                                           .OutputPoint;
                 var distanceToStation =
                     Vector3.Distance(gameObject.transform.position, outputPointOfConnectedLevelitem);
-                // The shown code raises both events on every frame the vehicle stays within 1.3
-                // units.
+                // Both events are raised on every frame the vehicle stays within 1.3 units.
                 if (distanceToStation <= 1.3f)
                 {
                     // Only the numeric suffixes are compared, so "Station-2" and "Van-2" count as

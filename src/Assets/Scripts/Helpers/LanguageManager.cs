@@ -1,7 +1,6 @@
 using System;
 using Assets.Scripts.Entities;
 using UnityEngine;
-using Languages = Assets.Scripts.Entities.Languages;
 using Object = UnityEngine.Object;
 
 namespace Assets.Scripts.Helpers
