@@ -101,13 +101,13 @@ namespace Assets.Scripts
             long currentTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
             // Zero means no interstitial has closed yet, so the first one is never held back by
             // the cap.
-            long passedTimeAfterLastInterstitialAdLoad = _lastInterstitialAdShownTime > 0
+            long passedTimeAfterLastInterstitialAdShown = _lastInterstitialAdShownTime > 0
                 ? currentTime - _lastInterstitialAdShownTime
                 : 0;
 
             // Frequency cap in seconds; with a cap of 120, an ad that closed at 1000 blocks
             // another until 1120.
-            if (_lastInterstitialAdShownTime > 0 && passedTimeAfterLastInterstitialAdLoad < AppState.InterstitialAdFrequencyCapping)
+            if (_lastInterstitialAdShownTime > 0 && passedTimeAfterLastInterstitialAdShown < AppState.InterstitialAdFrequencyCapping)
             {
                 yield return null;
                 yield break;

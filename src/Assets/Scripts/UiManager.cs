@@ -998,7 +998,7 @@ namespace Assets.Scripts
         {
             var btnRemoveAdsCanvasGroup = _transform.Find("MenuContainer/ShoppingMenu/OffersGroup/btnRemoveAds").GetComponent<CanvasGroup>();
             btnRemoveAdsCanvasGroup.interactable = false;
-            btnRemoveAdsCanvasGroup.alpha = 0.5f;
+            btnRemoveAdsCanvasGroup.alpha = DisabledUiOpacity;
         }
 
         private void HandleOnAdsEnabled()
