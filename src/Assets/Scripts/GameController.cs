@@ -148,7 +148,7 @@ namespace Assets.Scripts
             EventBus.OnGameQuit += HandleOnGameQuit;
             EventBus.OnGamePaused += HandleOnGamePaused;
             EventBus.OnBeforeGameResume += HandleOnBeforeGameResume;
-            EventBus.OnBeforeGameRestart += HandleOnRequestGameRestart;
+            EventBus.OnBeforeGameRestart += HandleOnBeforeGameRestart;
             EventBus.OnSpeedToggled += HandleOnSpeedToggled;
             EventBus.OnGameSlowDownRequested += HandleOnGameSlowDownRequested;
             EventBus.OnRewardAdClosed += HandleOnRewardAdClosed;
@@ -246,7 +246,7 @@ namespace Assets.Scripts
             EventBus.OnGameQuit -= HandleOnGameQuit;
             EventBus.OnGamePaused -= HandleOnGamePaused;
             EventBus.OnBeforeGameResume -= HandleOnBeforeGameResume;
-            EventBus.OnBeforeGameRestart -= HandleOnRequestGameRestart;
+            EventBus.OnBeforeGameRestart -= HandleOnBeforeGameRestart;
             EventBus.OnSpeedToggled -= HandleOnSpeedToggled;
             EventBus.OnGameSlowDownRequested -= HandleOnGameSlowDownRequested;
             EventBus.OnRewardAdClosed -= HandleOnRewardAdClosed;
@@ -528,7 +528,7 @@ namespace Assets.Scripts
             _resumeGameCoroutine = StartCoroutine(ResumeGameCoroutine());
         }
 
-        private void HandleOnRequestGameRestart()
+        private void HandleOnBeforeGameRestart()
         {
             AppState.IsGamePlaying = false;
             ObjectPool.Instance.HideAll();

@@ -23,7 +23,7 @@ namespace Assets.Scripts
         protected virtual void Awake()
         {
             FindConnectedLevelItems();
-            EventBus.OnBeforeGameRestart += HandleOnRequestGameRestart;
+            EventBus.OnBeforeGameRestart += HandleOnBeforeGameRestart;
         }
 
         private static LevelItemBase[] _allLevelItemsInGame;
@@ -31,7 +31,7 @@ namespace Assets.Scripts
         private void OnDestroy()
         {
             _allLevelItemsInGame = null;
-            EventBus.OnBeforeGameRestart -= HandleOnRequestGameRestart;
+            EventBus.OnBeforeGameRestart -= HandleOnBeforeGameRestart;
         }
 
         private void FindConnectedLevelItems()
@@ -58,7 +58,7 @@ namespace Assets.Scripts
             }
         }
 
-        private void HandleOnRequestGameRestart()
+        private void HandleOnBeforeGameRestart()
         {
             _allLevelItemsInGame = null;
         }
