@@ -548,9 +548,9 @@ namespace Assets.Scripts
 
             // Vehicle Speed Up
             bool vehicleSpeedUpAvailable = PowerUpsManager.HasEnoughCoins(PowerUps.VehicleSpeedUp);
-            var btnVehicleSpeedUp = _transform.Find("MenuContainer/PowerUpsMenu/Group/btnVehicleSpeedUp").GetComponent<CanvasGroup>();
-            btnVehicleSpeedUp.interactable = vehicleSpeedUpAvailable;
-            btnVehicleSpeedUp.alpha = vehicleSpeedUpAvailable ? 1 : DisabledUiOpacity;
+            var btnVehicleSpeedUpCanvasGroup = _transform.Find("MenuContainer/PowerUpsMenu/Group/btnVehicleSpeedUp").GetComponent<CanvasGroup>();
+            btnVehicleSpeedUpCanvasGroup.interactable = vehicleSpeedUpAvailable;
+            btnVehicleSpeedUpCanvasGroup.alpha = vehicleSpeedUpAvailable ? 1 : DisabledUiOpacity;
 
             // Game Slow Down
             bool gameSlowDownAvailable = PowerUpsManager.HasEnoughCoins(PowerUps.GameSlowDown);
@@ -1299,9 +1299,9 @@ namespace Assets.Scripts
         {
             // LastLoadedLevelOrder is 1-based, so subtracting one gives the index of the level
             // just played. The next level's order is that order plus one.
-            int nextLevelIndex = AppState.LastLoadedLevelOrder - 1;
+            int currentLevelIndex = AppState.LastLoadedLevelOrder - 1;
 
-            if (AppState.CurrentLevelType == LevelType.Classic && Calculator.HasNextLevel(nextLevelIndex, AppState.TotalLevelCount, AppState.GameData.GetUnlockedLevelIndex(AppState.CurrentLevelType)))
+            if (AppState.CurrentLevelType == LevelType.Classic && Calculator.HasNextLevel(currentLevelIndex, AppState.TotalLevelCount, AppState.GameData.GetUnlockedLevelIndex(AppState.CurrentLevelType)))
             {
                 EventBus.BeforeGameQuit();
                 // The interstitial must finish before loading begins. LoadLevel shows the loader

@@ -192,14 +192,14 @@ namespace Assets.Scripts.Helpers
             int starCount)
         {
             // Relative speed improvement over time 
-            float s = 1 + (speedUpTime / totalGameTime);
+            float speedUpFactor = 1 + (speedUpTime / totalGameTime);
 
             // Right vehicle percentage is already between 0 and 1, just add 1
-            var v = 1 + (rightVehiclePercentage);
+            var rightVehicleFactor = 1 + (rightVehiclePercentage);
 
-            // If totalGameTime is zero, s becomes infinity or NaN before the rounding. A zero star
-            // count always gives a score of 0.
-            return Mathf.RoundToInt(stationCount * rightVehicleCount * s * v * starCount);
+            // If totalGameTime is zero, speedUpFactor becomes infinity or NaN before the rounding. A
+            // zero star count always gives a score of 0.
+            return Mathf.RoundToInt(stationCount * rightVehicleCount * speedUpFactor * rightVehicleFactor * starCount);
         }
     }
 }

@@ -17,10 +17,10 @@ namespace Assets.Scripts.Helpers
 
         public void FillPool(int count = 20)
         {
-            int active = _pool.Count;
+            int pooledCount = _pool.Count;
             for (int i = 0; i < count; i++)
             {
-                if (i < active) continue;
+                if (i < pooledCount) continue;
                 _poolItem = Object.Instantiate(GameConfig.Instance.Truck, Vector3.zero, Quaternion.identity);
                 _poolItem.SetActive(false);
                 _pool.Add(_poolItem);
